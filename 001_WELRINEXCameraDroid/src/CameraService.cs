@@ -174,7 +174,7 @@ namespace WELRINEX.Camera.Droid
 
                 l_boOptions.InSampleSize = CalculateInSampleSize(l_boOptions, l_nResultWidth, l_nResultHeight);
                 // Writing the target size into OutHeight and OutWidth does not drive decoding;
-                // only InSampleSize reduces the decoded bitmap.
+                // InSampleSize reduces the decoded bitmap, which is then scaled to the target size.
                 l_boOptions.OutHeight = l_nResultHeight;
                 l_boOptions.OutWidth = l_nResultWidth;
                 l_boOptions.InJustDecodeBounds = false;
@@ -184,9 +184,10 @@ namespace WELRINEX.Camera.Droid
                     // If the data cannot be decoded, the bitmap is null and the exception it
                     // causes leads to a null return.
                     using (Android.Graphics.Bitmap l_bmpOriginal = await Android.Graphics.BitmapFactory.DecodeByteArrayAsync(p_arbData, 0, p_arbData.Length, l_boOptions))
+                    using (Android.Graphics.Bitmap l_bmpResult = Android.Graphics.Bitmap.CreateScaledBitmap(l_bmpOriginal, l_nResultWidth, l_nResultHeight, true))
                     using (MemoryStream l_msResult = new MemoryStream())
                     {
-                        l_bmpOriginal.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, p_nQuality, l_msResult);
+                        l_bmpResult.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, p_nQuality, l_msResult);
                         // The bitmap is recycled right after compressing to free its native pixel
                         // memory early, and the GC.Collect call releases the managed wrappers of
                         // large bitmaps when many photos are handled in a row.
@@ -475,18 +476,18 @@ namespace WELRINEX.Camera.Droid
             }
 
             // Sampling is worked out against the target size, so the decoded bitmap is only
-            // reduced by a power of two and may stay larger than the target; Compress then writes
-            // it at that decoded size.
+            // reduced by a power of two; it is then scaled to the target size before Compress.
             l_boOptions.InSampleSize = CalculateInSampleSize(l_boOptions, l_nResultWidth, l_nResultHeight);
             l_boOptions.InJustDecodeBounds = false;
 
             try
             {
                 using (Android.Graphics.Bitmap l_bmpOriginal = Android.Graphics.BitmapFactory.DecodeFile(p_strFilePath, l_boOptions))
+                using (Android.Graphics.Bitmap l_bmpResult = Android.Graphics.Bitmap.CreateScaledBitmap(l_bmpOriginal, l_nResultWidth, l_nResultHeight, true))
                 {
                     using (FileStream l_fsResult = File.Open(p_strFilePath, FileMode.Open, FileAccess.ReadWrite))
                     {
-                        l_bmpOriginal.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, p_nQuality, l_fsResult);
+                        l_bmpResult.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, p_nQuality, l_fsResult);
                         // Compress writes over the start of the existing file without shrinking
                         // it, so the length is cut at the write position; otherwise a smaller JPEG
                         // would keep trailing bytes of the old, larger one.

@@ -6,7 +6,7 @@ using System.Text;
 using Xamarin.Essentials;
 using Xamarin.Forms.Maps;
 using SkiaSharp;
-using SkiaSharp.Extended.Svg;
+using Svg.Skia;
 using System.Collections.Generic;
 
 namespace WELRINEX.CustomMap

@@ -12,6 +12,7 @@ using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(CustomMap), typeof(CustomMapRenderer))]
 
 namespace WELRINEX.CustomMap.Android
 {
@@ -130,6 +131,13 @@ namespace WELRINEX.CustomMap.Android
             if (p_arcpOld != null)
             {
                 p_arcpOld.CollectionChanged -= this.PinsSource_CollectionChanged;
+            }
+            // The new source's pins are shown and its changes followed.
+            if (this.m_cmCustomMap.PinsSource != null)
+            {
+                foreach (var pin in this.m_cmCustomMap.PinsSource)
+                    this.AddPin(pin);
+                this.m_cmCustomMap.PinsSource.CollectionChanged += this.PinsSource_CollectionChanged;
             }
         }
 

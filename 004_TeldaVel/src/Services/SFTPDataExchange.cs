@@ -1,6 +1,4 @@
-using Essential.Interfaces;
 using TeldaVel.Models;
-using TeldaVel.Utilities;
 using Renci.SshNet;
 using Renci.SshNet.Sftp;
 using SQLite;
@@ -598,6 +596,11 @@ namespace TeldaVel.Services
 
                 if (l_sfCurrent.IsDirectory)
                 {
+                    if (l_sfCurrent.Name == "." || l_sfCurrent.Name == "..")
+                    {
+                        continue;
+                    }
+
                     await DownloadDirectoryAsync(l_sfCurrent, l_strLocalFilePath, p_bOverwrite);
                 }
                 else

@@ -1,12 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TeldaVel.Class;
-using TeldaVel.Providers.Database;
-using TeldaVel.Services.Auth;
 using TeldaVel.Views.Controls;
 using Prism.Navigation;
 using TeldaVel.Properties;
-using TeldaVel.Providers.Http;
 using TeldaVel.Views.Behaviors;
 
 namespace TeldaVel.Views

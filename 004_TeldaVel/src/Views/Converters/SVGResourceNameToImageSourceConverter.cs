@@ -3,7 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using SkiaSharp;
-using SkiaSharp.Extended.Svg;
+using Svg.Skia;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
