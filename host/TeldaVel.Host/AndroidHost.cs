@@ -124,6 +124,10 @@ namespace TeldaVel.Host
             Directory.CreateDirectory(CameraFolder);
             Directory.CreateDirectory(GalleryFolder);
 
+            // Dossiers privés de l'application (profil et données locales) dans l'appareil
+            Environment.SetEnvironmentVariable("HOME", DataFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataFolder, ".local", "share"));
+
             Main.Invoke(() =>
             {
                 // Appareil : préférences, thread principal, stockage, appareil photo
@@ -143,6 +147,13 @@ namespace TeldaVel.Host
                 // Application
                 App = p_fCreateApp();
                 App.DescendantAdded += (p_objSender, p_eeArgs) => Attach(p_eeArgs.Element);
+                App.PropertyChanged += (p_objSender, p_pceArgs) =>
+                {
+                    if (p_pceArgs.PropertyName == nameof(Application.MainPage))
+                    {
+                        Attach(App.MainPage);
+                    }
+                };
                 Attach(App.MainPage);
             });
         }
@@ -153,12 +164,11 @@ namespace TeldaVel.Host
         private void RegisterRenderers()
         {
             // Les assemblies de renderers référencées sont chargées
-            _ = typeof(WELRINEX.CustomMap.Android.CustomMapRenderer);
-            foreach (var l_asmAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var l_asmAssembly in AppDomain.CurrentDomain.GetAssemblies().Append(typeof(WELRINEX.CustomMap.Android.CustomMapRenderer).Assembly).Distinct())
             {
                 foreach (var l_eraExport in l_asmAssembly.GetCustomAttributes<ExportRendererAttribute>())
                 {
-                    m_dicRendererTypes[l_eraExport.Target] = l_eraExport.Handler;
+                    m_dicRendererTypes[l_eraExport.Handler] = l_eraExport.Target;
                 }
             }
         }
@@ -198,6 +208,14 @@ namespace TeldaVel.Host
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Arrête l'hôte : il ne reçoit plus les alertes
+        /// </summary>
+        public void Stop()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
         }
 
         #endregion
@@ -289,7 +307,7 @@ namespace TeldaVel.Host
                 var l_pPage = CurrentPage;
                 var l_sbText = new StringBuilder();
                 l_sbText.AppendLine("=== " + l_pPage?.GetType().Name + " : " + l_pPage?.Title);
-                foreach (var l_pShown in l_pPage is TabbedPage l_tpTabbed ? l_tpTabbed.Children.Prepend(l_tpTabbed) : new[] { l_pPage })
+                foreach (var l_pShown in l_pPage is TabbedPage l_tpTabbed ? Enumerable.Prepend(l_tpTabbed.Children, l_tpTabbed) : new[] { l_pPage })
                 {
                     Describe(l_pShown, l_sbText, "  ");
                 }
@@ -348,6 +366,10 @@ namespace TeldaVel.Host
                 case Switch l_swSwitch:
                     l_strLine = "[interrupteur " + GetBindingPath(l_swSwitch, Switch.IsToggledProperty) + "] " + (l_swSwitch.IsToggled ? "oui" : "non");
                     break;
+                case Image l_imgImage when GetBindingPath(l_imgImage, Image.SourceProperty).Trim('.') != string.Empty:
+                    var l_strImagePath = GetBindingPath(l_imgImage, Image.SourceProperty);
+                    l_strLine = "[image " + l_strImagePath + "] " + l_imgImage.BindingContext?.GetType().GetProperty(l_strImagePath)?.GetValue(l_imgImage.BindingContext);
+                    break;
                 case DatePicker l_dpDate:
                     l_strLine = "[date] " + l_dpDate.Date.ToString("d", CultureInfo.CurrentCulture);
                     break;
@@ -383,7 +405,7 @@ namespace TeldaVel.Host
                 return;
             }
 
-            foreach (var l_eChild in ((IElementController)p_eElement).LogicalChildren)
+            foreach (var l_eChild in Children(p_eElement))
             {
                 if (l_eChild is Page == false || p_eElement is TabbedPage == false)
                 {
@@ -564,7 +586,7 @@ namespace TeldaVel.Host
                 ? Descendants(CurrentPage, true).SelectMany((X) => X is ItemsView<Cell> || X is ItemsView ? RealizeItems(X).Skip(p_nItemIndex.Value).Take(1) : Enumerable.Empty<Element>()).SelectMany((X) => Descendants(X, true))
                 : Descendants(CurrentPage, true);
 
-            foreach (var l_boView in l_arElements.SelectMany((X) => X is View l_vView ? l_vView.GestureRecognizers.Cast<BindableObject>().Prepend(X) : new BindableObject[] { X }))
+            foreach (var l_boView in l_arElements.SelectMany((X) => X is View l_vView ? Enumerable.Prepend(l_vView.GestureRecognizers.Cast<BindableObject>(), X) : new BindableObject[] { X }))
             {
                 foreach (var l_bpProperty in GetBoundProperties(l_boView).Where(p_fProperty))
                 {
@@ -591,7 +613,7 @@ namespace TeldaVel.Host
             }
 
             yield return p_eRoot;
-            IEnumerable<Element> l_arChildren = ((IElementController)p_eRoot).LogicalChildren;
+            var l_arChildren = Children(p_eRoot);
             if (p_bShownOnly && p_eRoot is NavigationPage l_npNavigation)
             {
                 l_arChildren = new[] { l_npNavigation.CurrentPage };
@@ -603,6 +625,15 @@ namespace TeldaVel.Host
                     yield return l_eDescendant;
                 }
             }
+        }
+
+        /// <summary>
+        /// Obtient les enfants logiques d'un élément, et la barre de titre d'une page
+        /// </summary>
+        private static IEnumerable<Element> Children(Element p_eElement)
+        {
+            IEnumerable<Element> l_arChildren = ((IElementController)p_eElement).LogicalChildren;
+            return p_eElement is Page && NavigationPage.GetTitleView(p_eElement) is View l_vTitle ? Enumerable.Prepend(l_arChildren, l_vTitle) : l_arChildren;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Prism.Navigation;
 using TeldaVel.Models;
 using TeldaVel.Services;
@@ -39,11 +40,19 @@ namespace TeldaVel.ViewModels
         /// <summary>
         /// Obtient ou définit l'impédance de terre mesurée (Ze)
         /// </summary>
-        public float? GroundImpedance
+        public double? GroundImpedance
         {
             get
             {
-                return EditedGroundMeasurement?.ZeMeasurementValue;
+                // Pas de valeur ?
+                if (EditedGroundMeasurement?.ZeMeasurementValue == null)
+                {
+                    return null;
+                }
+
+                // La valeur passe par son texte : 12.3f donne 12.3 et non 12.3000001907349, ce qui
+                // laisse intact le texte saisi
+                return double.Parse(EditedGroundMeasurement.ZeMeasurementValue.Value.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             }
             set
             {
@@ -54,7 +63,7 @@ namespace TeldaVel.ViewModels
                 }
 
                 // Mise à jour de la mesure
-                EditedGroundMeasurement.ZeMeasurementValue = value;
+                EditedGroundMeasurement.ZeMeasurementValue = (float?)value;
                 DataChanged();
             }
         }

@@ -32,7 +32,7 @@ namespace Xamarin.Forms
         }
 
         /// <summary>
-        /// Stand-in only: the renderer type and the element type, for the host.
+        /// Stand-in only: the element type (Handler) and its renderer type (Target), as in the attribute, for the host.
         /// </summary>
         public Type Handler { get; }
         public Type Target { get; }
