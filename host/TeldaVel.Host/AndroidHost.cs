@@ -127,6 +127,8 @@ namespace TeldaVel.Host
             // Dossiers privés de l'application (profil et données locales) dans l'appareil
             Environment.SetEnvironmentVariable("HOME", DataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataFolder, ".local", "share"));
+            // Un téléphone a toujours ce dossier ; absent, GetFolderPath(LocalApplicationData) rend ""
+            Directory.CreateDirectory(Path.Combine(DataFolder, ".local", "share"));
 
             Main.Invoke(() =>
             {
@@ -487,16 +489,50 @@ namespace TeldaVel.Host
         }
 
         /// <summary>
+        /// Touche la vue nommée (x:Name) de la page affichée : ses reconnaissances de toucher réagissent
+        /// </summary>
+        public void Touch(string p_strName)
+        {
+            Main.Invoke(() =>
+            {
+                var l_vView = CurrentPage.FindByName<View>(p_strName);
+                foreach (var l_tgrTap in l_vView.GestureRecognizers.OfType<TapGestureRecognizer>())
+                {
+                    typeof(TapGestureRecognizer).GetMethod("SendTapped", c_bfAll).Invoke(l_tgrTap, new object[] { l_vView });
+                }
+            });
+        }
+
+        /// <summary>
+        /// Obtient le renderer de la carte de la page affichée
+        /// </summary>
+        private WELRINEX.CustomMap.Android.CustomMapRenderer CurrentMapRenderer =>
+            Renderers.Where((X) => X.Key is Page == false && Descendants(CurrentPage, true).Contains(X.Key))
+                     .Select((X) => X.Value).OfType<WELRINEX.CustomMap.Android.CustomMapRenderer>().First();
+
+        /// <summary>
         /// Touche le marqueur de la carte affichée dont le titre est donné
         /// </summary>
         public void TapMarker(string p_strTitle)
         {
             Main.Invoke(() =>
             {
-                var l_cmrRenderer = Renderers.Where((X) => X.Key is Page == false && Descendants(CurrentPage, true).Contains(X.Key))
-                                             .Select((X) => X.Value).OfType<WELRINEX.CustomMap.Android.CustomMapRenderer>().First();
+                var l_cmrRenderer = CurrentMapRenderer;
                 var l_mMarker = GetMarkers(l_cmrRenderer).First((X) => X.Title == p_strTitle);
                 l_cmrRenderer.NativeMap.ClickMarker(l_mMarker);
+            });
+        }
+
+        /// <summary>
+        /// Déplace (sans zoomer) la carte affichée sur le centre donné, comme le doigt de l'utilisateur
+        /// </summary>
+        public void MoveMap(double p_dLatitude, double p_dLongitude)
+        {
+            Main.Invoke(() =>
+            {
+                var l_cmrRenderer = CurrentMapRenderer;
+                var l_msRegion = l_cmrRenderer.Element.VisibleRegion;
+                l_cmrRenderer.MoveCameraByUser(new Xamarin.Forms.Maps.MapSpan(new Xamarin.Forms.Maps.Position(p_dLatitude, p_dLongitude), l_msRegion.LatitudeDegrees, l_msRegion.LongitudeDegrees));
             });
         }
 
@@ -535,7 +571,7 @@ namespace TeldaVel.Host
         /// <summary>
         /// Exécute une ligne de commande de l'utilisateur
         /// </summary>
-        /// <param name="p_strLine">Ligne (show, tap, set, select, marker, back)</param>
+        /// <param name="p_strLine">Ligne (show, tap, set, select, marker, move, touch, back)</param>
         public void Execute(string p_strLine)
         {
             var l_arstrWords = p_strLine.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -562,13 +598,20 @@ namespace TeldaVel.Host
                 case "marker":
                     TapMarker(p_strLine.Trim().Substring("marker".Length).Trim());
                     break;
+                case "touch":
+                    Touch(l_arstrWords[1]);
+                    break;
+                case "move":
+                    var l_ardCenter = p_strLine.Trim().Substring("move".Length).Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select((X) => double.Parse(X, CultureInfo.InvariantCulture)).ToArray();
+                    MoveMap(l_ardCenter[0], l_ardCenter[1]);
+                    break;
                 case "back":
                     Back();
                     break;
                 case "show":
                     break;
                 default:
-                    m_twOutput.WriteLine("Commandes : show | tap <Commande> [index] | set <Propriété> <valeur> | check <index> | select <Propriété> <index> | marker <titre> | back");
+                    m_twOutput.WriteLine("Commandes : show | tap <Commande> [index] | set <Propriété> <valeur> | check <index> | select <Propriété> <index> | marker <titre> | move <lat> <lon> | touch <nom> | back");
                     break;
             }
         }

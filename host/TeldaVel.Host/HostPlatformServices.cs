@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -20,6 +21,11 @@ namespace TeldaVel.Host
         /// Thread principal de l'hôte
         /// </summary>
         private readonly MainThreadContext m_mtcMain;
+
+        /// <summary>
+        /// Minuteries en cours
+        /// </summary>
+        private readonly HashSet<Timer> m_hstmTimers = new HashSet<Timer>();
 
         /// <summary>
         /// Constructeur principal
@@ -115,11 +121,13 @@ namespace TeldaVel.Host
             l_tmTimer = new Timer(_ => m_mtcMain.Post(__ =>
             {
                 // La minuterie continue tant que la fonction retourne vrai
-                if (!callback())
+                if (!callback() && m_hstmTimers.Remove(l_tmTimer))
                 {
                     l_tmTimer.Dispose();
                 }
             }, null), null, interval, interval);
+            // Une minuterie sans référence serait libérée avant d'avoir sonné
+            m_hstmTimers.Add(l_tmTimer);
         }
 
         public void QuitApplication()

@@ -71,6 +71,25 @@ namespace TeldaVel.Tests
         }
 
         /// <summary>
+        /// Ouvre l'entrée du menu principal donnée depuis la page principale
+        /// </summary>
+        protected void OpenMenu(int p_nIndex)
+        {
+            Host.Tap("MainMenuCommand");
+            WaitForPage<TeldaVel.ViewModels.MainMenuPopupPageViewModel>();
+            Host.Select("SelectedMenuItem", p_nIndex);
+        }
+
+        /// <summary>
+        /// Enregistre le compte SFTP des serveurs locaux dans les réglages (après Start)
+        /// </summary>
+        protected void SetSFTPAccount()
+        {
+            Settings.SetSFTPUserNameAsync("teldavel").Wait();
+            Settings.SetSFTPPasswordAsync("abcd1234").Wait();
+        }
+
+        /// <summary>
         /// Exécute une commande et vérifie sa réussite
         /// </summary>
         protected static void Run(string p_strFile, string p_strArguments)

@@ -255,10 +255,10 @@ namespace TeldaVel.Models
         /// <returns>Rayon en m</returns>
         public static float GetRadius(RectangleF p_rectValue)
         {
-            // Builds Locations from Top/Left and Bottom/Right, meaning (Y, X). This matches
+            // Builds Locations from Left/Top and Right/Bottom, meaning (X, Y). This matches
             // rectangles from GetBounds, whose X is latitude and Y is longitude.
-            Location locTopLeft = new Location(p_rectValue.Top, p_rectValue.Left);
-            Location locBottomRight = new Location(p_rectValue.Bottom, p_rectValue.Right);
+            Location locTopLeft = new Location(p_rectValue.Left, p_rectValue.Top);
+            Location locBottomRight = new Location(p_rectValue.Right, p_rectValue.Bottom);
             // Half the diagonal in metres. For example, a diagonal of 2 km gives 1000.
             var fRadius = (float)Location.CalculateDistance(locTopLeft, locBottomRight, DistanceUnits.Kilometers) * 1000 / 2;
             return fRadius;

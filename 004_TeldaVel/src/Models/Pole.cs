@@ -471,7 +471,7 @@ namespace TeldaVel.Models
 
 		protected override string GetDescription()
 		{
-			return Name;
+			return Name ?? string.Empty;
 		}
 
 		#endregion

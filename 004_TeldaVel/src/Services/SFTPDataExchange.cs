@@ -218,8 +218,8 @@ namespace TeldaVel.Services
         {
             await Task.Run(() => 
             {
-                m_scClient.Disconnect();
-                m_scClient.Dispose();
+                m_scClient?.Disconnect();
+                m_scClient?.Dispose();
                 m_scClient = null;
             });
         }
@@ -503,8 +503,11 @@ namespace TeldaVel.Services
 
                 using (FileStream l_fsSource = p_fiLocal.OpenRead())
                 {
+                    // The length is read now: SSH.NET may report progress after the upload, when
+                    // the file may already be moved away.
+                    long l_nLength = l_fsSource.Length;
                     m_scClient.UploadFile(l_fsSource, p_strRemoteFilePath,
-                        X => TransferProgressChanged?.Invoke(this, GetProgress(p_fiLocal, X)));
+                        X => TransferProgressChanged?.Invoke(this, GetProgress(p_fiLocal.Name, X, l_nLength)));
                 }
             });
         }

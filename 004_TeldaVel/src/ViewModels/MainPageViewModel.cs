@@ -100,6 +100,9 @@ namespace TeldaVel.ViewModels
                     {
                         // Mise à jour de l'activité
                         IsBusyChanged();
+
+                        // Coordonnées du centre des zooms faits pendant le chargement
+                        RaisePropertyChanged("MapCenterCoordinates");
                     }
                 }
             }
@@ -198,7 +201,7 @@ namespace TeldaVel.ViewModels
             {
                 // The text coordinates are raised only once the view is loaded. Span changes made
                 // during Initialize (ZoomAll, ZoomOnPole) do not notify MapCenterCoordinates by
-                // themselves.
+                // themselves: IsLoaded raises it once the view is loaded.
                 if (SetProperty(ref m_msMapDisplaySpan, value) && IsLoaded)
                 {
                     // Mise à jour des coordonnées

@@ -146,8 +146,21 @@ namespace TeldaVel.ViewModels
 		async System.Threading.Tasks.Task SendAllAsync()
 		{
 			IsBusy = true;
+			HasError = false;
 
-			await CloudConnectAsync();
+			// Without a connection (SFTP settings missing, server unreachable) the error is shown
+			// in the footer and nothing is sent.
+			try
+			{
+				await CloudConnectAsync();
+			}
+			catch (System.Exception e)
+			{
+				SetError(e);
+				await CloudDisconnectAsync();
+				IsBusy = false;
+				return;
+			}
 
 			// SendDataStatus is assigned both before and after the upload so the matching
 			// IsSendingData flag switches on and then off.

@@ -114,8 +114,7 @@ namespace TeldaVel.ViewModels
 		async System.Threading.Tasks.Task SendSelectedPackageAsync()
 		{
 			IsBusy = true;
-
-			await CloudConnectAsync();
+			HasError = false;
 
 			// The current package's database connection is suspended while that package is
 			// uploaded, and resumed afterwards.
@@ -128,6 +127,7 @@ namespace TeldaVel.ViewModels
 
 			try
 			{
+				await CloudConnectAsync();
 				await CloudDataExchange.SendPackageToSupportAsync(SelectedPackageDescription.PackageFolderPath);
 			}
 			catch (Exception e)
@@ -163,16 +163,17 @@ namespace TeldaVel.ViewModels
 				return;
 			}
 
+			HasError = false;
+
 			// The data connection is suspended before the restore and always resumed after it,
 			// even if the restore fails.
 			await m_dsData.SuspendConnectionAsync();
-
-			await CloudConnectAsync();
 
 			ActivityIcon = "Download";
 
 			try
 			{
+				await CloudConnectAsync();
 				await CloudDataExchange.RestorePackageFromSupportAsync();
 			}
 			catch (Exception e)

@@ -54,6 +54,14 @@ namespace Xamarin.Forms.Maps.Android
             return p_pPin != null && this.m_dicMarkers.TryGetValue(p_pPin, out l_mMarker) ? l_mMarker : null;
         }
 
+        /// <summary>
+        /// Stand-in only: the user drags or pinches the map until it shows the given region.
+        /// </summary>
+        public void MoveCameraByUser(MapSpan p_msRegion)
+        {
+            this.Element.SetVisibleRegion(p_msRegion);
+        }
+
         protected virtual void OnElementChanged(ElementChangedEventArgs<Map> p_eceArgs)
         {
             if (p_eceArgs.OldElement != null)

@@ -7,14 +7,14 @@ namespace TeldaVel.Views.Controls
 {
     /// <summary>
     /// Saisie d'une valeur numérique : un libellé, le champ de saisie et les unités. Seul un texte
-    /// numérique compris entre Minimum et Maximum met à jour Value.
+    /// numérique compris entre Minimum et Maximum met à jour Value ; un champ vide la rend nulle.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FloatEdit : ContentView
     {
         #region Bindable properties
 
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(FloatEdit), 0.0, BindingMode.TwoWay, propertyChanged: OnValueChanged);
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double?), typeof(FloatEdit), null, BindingMode.TwoWay, propertyChanged: OnValueChanged);
 
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(FloatEdit), null, propertyChanged: (p_boBindable, p_objOld, p_objNew) => ((FloatEdit)p_boBindable).m_lblLabel.Text = (string)p_objNew);
 
@@ -31,11 +31,11 @@ namespace TeldaVel.Views.Controls
         #region Properties
 
         /// <summary>
-        /// Obtient ou définit la valeur saisie
+        /// Obtient ou définit la valeur saisie (nulle : champ vide)
         /// </summary>
-        public double Value
+        public double? Value
         {
-            get { return (double)GetValue(ValueProperty); }
+            get { return (double?)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 
@@ -102,18 +102,24 @@ namespace TeldaVel.Views.Controls
         /// </summary>
         /// <param name="p_strText">Texte saisi</param>
         /// <param name="p_dValue">Valeur lue</param>
-        /// <returns>True si le texte est un nombre compris entre Minimum et Maximum</returns>
-        private bool TryParseValue(string p_strText, out double p_dValue)
+        /// <returns>True si le texte est vide (valeur nulle) ou un nombre compris entre Minimum et Maximum</returns>
+        private bool TryParseValue(string p_strText, out double? p_dValue)
         {
             // Le point comme la virgule sont acceptés comme séparateur décimal
             string l_strText = (p_strText ?? string.Empty).Trim().Replace(',', '.');
-            if (double.TryParse(l_strText, NumberStyles.Float, CultureInfo.InvariantCulture, out p_dValue) == false)
+            p_dValue = null;
+            if (l_strText.Length == 0)
+            {
+                return true;
+            }
+            if (double.TryParse(l_strText, NumberStyles.Float, CultureInfo.InvariantCulture, out double l_dValue) == false)
             {
                 return false;
             }
 
             // Valeur hors limites ?
-            return p_dValue >= Minimum && p_dValue <= Maximum;
+            p_dValue = l_dValue;
+            return l_dValue >= Minimum && l_dValue <= Maximum;
         }
 
         /// <summary>
@@ -121,9 +127,9 @@ namespace TeldaVel.Views.Controls
         /// </summary>
         /// <param name="p_dValue">Valeur à formater</param>
         /// <returns>Texte de la valeur</returns>
-        private static string FormatValue(double p_dValue)
+        private static string FormatValue(double? p_dValue)
         {
-            return p_dValue.ToString(CultureInfo.CurrentCulture);
+            return p_dValue?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
         }
 
         #endregion
@@ -135,17 +141,17 @@ namespace TeldaVel.Views.Controls
             FloatEdit l_feEdit = (FloatEdit)p_boBindable;
 
             // Le texte déjà saisi pour cette valeur est laissé tel quel (ex. "12," pendant la saisie)
-            if (l_feEdit.TryParseValue(l_feEdit.m_txtValue.Text, out double l_dShown) && l_dShown == (double)p_objNewValue)
+            if (l_feEdit.TryParseValue(l_feEdit.m_txtValue.Text, out double? l_dShown) && l_dShown == (double?)p_objNewValue)
             {
                 return;
             }
-            l_feEdit.m_txtValue.Text = FormatValue((double)p_objNewValue);
+            l_feEdit.m_txtValue.Text = FormatValue((double?)p_objNewValue);
         }
 
         private void m_txtValue_TextChanged(object p_objSender, TextChangedEventArgs p_tceArgs)
         {
-            // Seul un nombre valide atteint la valeur ; sinon le texte est affiché en rouge
-            bool l_bValid = TryParseValue(p_tceArgs.NewTextValue, out double l_dValue);
+            // Seul un nombre valide (ou le champ vide) atteint la valeur ; sinon le texte est affiché en rouge
+            bool l_bValid = TryParseValue(p_tceArgs.NewTextValue, out double? l_dValue);
             m_txtValue.TextColor = l_bValid ? Color.Default : Color.Red;
             if (l_bValid)
             {
