@@ -34,7 +34,7 @@ namespace TeldaVel.Tests
             Assert.Equal("Succeed", l_spvmSettings.SFTPPasswordStatusImage);
 
             // L'œil montre le mot de passe, caché de nouveau 2 s plus tard
-            bool IsHidden() => Host.CurrentPage.FindByName<Xamarin.Forms.Entry>("m_txtSFTPPassword").IsPassword;
+            bool IsHidden() => ((Xamarin.Forms.Entry)Host.CurrentPage.FindByName("m_txtSFTPPassword")).IsPassword;
             Host.Touch("m_imgShowHidePassword");
             Assert.False(Host.Main.Invoke(IsHidden));
             Assert.Contains("abcd1234", Host.DescribeCurrentPage());
