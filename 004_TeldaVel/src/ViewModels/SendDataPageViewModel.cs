@@ -146,7 +146,6 @@ namespace TeldaVel.ViewModels
 		async System.Threading.Tasks.Task SendAllAsync()
 		{
 			IsBusy = true;
-			HasError = false;
 
 			// Without a connection (SFTP settings missing, server unreachable) the error is shown
 			// in the footer and nothing is sent.

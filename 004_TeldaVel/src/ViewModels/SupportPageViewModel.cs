@@ -114,7 +114,6 @@ namespace TeldaVel.ViewModels
 		async System.Threading.Tasks.Task SendSelectedPackageAsync()
 		{
 			IsBusy = true;
-			HasError = false;
 
 			// The current package's database connection is suspended while that package is
 			// uploaded, and resumed afterwards.
@@ -162,8 +161,6 @@ namespace TeldaVel.ViewModels
 				IsBusy = false;
 				return;
 			}
-
-			HasError = false;
 
 			// The data connection is suspended before the restore and always resumed after it,
 			// even if the restore fails.
