@@ -1,3 +1,4 @@
+// Programme hôte de TeldaVel : tient la place de la tête Android et de sa plateforme (voir README).
 using System;
 using System.Collections;
 using System.Collections.Generic;
