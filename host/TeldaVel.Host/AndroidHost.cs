@@ -391,7 +391,9 @@ namespace TeldaVel.Host
                 p_sbText.AppendLine(p_strIndent + "[carte] centre " + (l_msRegion == null ? "-" : string.Format(CultureInfo.InvariantCulture, "{0:0.00000}, {1:0.00000} rayon {2:0} m", l_msRegion.Center.Latitude, l_msRegion.Center.Longitude, l_msRegion.Radius.Meters)));
                 foreach (var l_mMarker in GetMarkers(l_cmrRenderer))
                 {
-                    p_sbText.AppendLine(p_strIndent + string.Format(CultureInfo.InvariantCulture, "  [marqueur] {0} @ {1:0.00000}, {2:0.00000}", l_mMarker.Title, l_mMarker.Position.Latitude, l_mMarker.Position.Longitude));
+                    // Icône du pin du marqueur
+                    var l_strIcon = l_mMap.Pins.OfType<WELRINEX.CustomMap.CustomPin>().FirstOrDefault((X) => l_cmrRenderer.GetMarkerForPin(X) == l_mMarker)?.IconName;
+                    p_sbText.AppendLine(p_strIndent + string.Format(CultureInfo.InvariantCulture, "  [marqueur] {0} @ {1:0.00000}, {2:0.00000} ({3})", l_mMarker.Title, l_mMarker.Position.Latitude, l_mMarker.Position.Longitude, l_strIcon));
                 }
             }
 

@@ -72,7 +72,11 @@ namespace TeldaVel.Tests
             Host.Back();
             WaitUntil(() => l_mpvmMain.PolePins.First((X) => X.Label == "P-201").IconName == "IconOrange" && !l_mpvmMain.IsBusy, "pin orange");
 
-            // Réouverture du package : tout est enregistré, en insertion à envoyer
+            // Réouverture du package, une fois la dernière modification écrite : tout est
+            // enregistré, en insertion à envoyer
+            // (lue par la connexion partagée de l'application : une autre bloquerait ses écritures)
+            var l_sacData = new SQLite.SQLiteAsyncConnection(System.IO.Path.Combine(PackagesFolder, c_strPackageID, "Data.sqlite"));
+            WaitUntil(() => l_sacData.FindAsync<GroundMeasurement>(l_gm.ID).Result?.IsLightningArresterDisconnected == true, "dernière modification écrite");
             Start();
             var l_mpvmAgain = WaitForPage<MainPageViewModel>();
             WaitUntil(() => l_mpvmAgain.SelectedPin != null, "pied rechoisi");

@@ -21,6 +21,12 @@ namespace TeldaVel.ViewModels
         /// Inspection éditée
         /// </summary>
         private BaseInspection m_biEdited;
+
+        /// <summary>
+        /// Un enregistrement à la fois : chacun lit et écrit l'état de l'inspection en entier, le
+        /// dernier écrit donc l'état le plus récent
+        /// </summary>
+        private readonly System.Threading.SemaphoreSlim m_ssSaving = new System.Threading.SemaphoreSlim(1);
         #endregion
 
         #region Properties
@@ -92,7 +98,15 @@ namespace TeldaVel.ViewModels
             }
 
             // Mise à jour de l'inspection
-            await m_dsData.InsertUpdateItemAsync(EditedBaseInspection);
+            await m_ssSaving.WaitAsync();
+            try
+            {
+                await m_dsData.InsertUpdateItemAsync(EditedBaseInspection);
+            }
+            finally
+            {
+                m_ssSaving.Release();
+            }
         }
         #endregion
 
