@@ -369,9 +369,11 @@ namespace TeldaVel.Host
                 case Switch l_swSwitch:
                     l_strLine = "[interrupteur " + GetBindingPath(l_swSwitch, Switch.IsToggledProperty) + "] " + (l_swSwitch.IsToggled ? "oui" : "non");
                     break;
-                case Image l_imgImage when GetBindingPath(l_imgImage, Image.SourceProperty).Trim('.') != string.Empty:
-                    var l_strImagePath = GetBindingPath(l_imgImage, Image.SourceProperty);
-                    l_strLine = "[image " + l_strImagePath + "] " + l_imgImage.BindingContext?.GetType().GetProperty(l_strImagePath)?.GetValue(l_imgImage.BindingContext);
+                case Image l_imgImage when GetBinding(l_imgImage, Image.SourceProperty) != null:
+                    // Image liée à une propriété, ou à l'élément de liste lui-même (chemin d'un fichier)
+                    var l_strImagePath = GetBindingPath(l_imgImage, Image.SourceProperty).Trim('.');
+                    var l_objImage = l_strImagePath == string.Empty ? l_imgImage.BindingContext as string : l_imgImage.BindingContext?.GetType().GetProperty(l_strImagePath)?.GetValue(l_imgImage.BindingContext);
+                    l_strLine = l_objImage == null ? null : "[image " + l_strImagePath + "] " + l_objImage;
                     break;
                 case DatePicker l_dpDate:
                     l_strLine = "[date] " + l_dpDate.Date.ToString("d", CultureInfo.CurrentCulture);
