@@ -1,8 +1,6 @@
-// Stand-in for Plugin.Media.Abstractions (Xam.Plugin.Media package): the media interface, its
-// options and the media file, as TeldaVel's PicturesManager calls them.
+// Stand-in for Plugin.Media.Abstractions (Xam.Plugin.Media package): the media options and the
+// media file, as TeldaVel's PicturesManager calls them.
 using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace Plugin.Media.Abstractions
 {
@@ -11,7 +9,6 @@ namespace Plugin.Media.Abstractions
     /// </summary>
     public enum PhotoSize
     {
-        Full,
         MaxWidthHeight
     }
 
@@ -24,7 +21,7 @@ namespace Plugin.Media.Abstractions
 
         public bool SaveToAlbum { get; set; }
 
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
 
         public int? MaxWidthHeight { get; set; }
 
@@ -36,13 +33,13 @@ namespace Plugin.Media.Abstractions
     /// </summary>
     public class PickMediaOptions
     {
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
 
         public int? MaxWidthHeight { get; set; }
 
         public PhotoSize PhotoSize { get; set; }
 
-        public bool SaveMetaData { get; set; } = true;
+        public bool SaveMetaData { get; set; }
     }
 
     /// <summary>
@@ -63,19 +60,5 @@ namespace Plugin.Media.Abstractions
         public void Dispose()
         {
         }
-    }
-
-    /// <summary>
-    /// The device's camera and gallery.
-    /// </summary>
-    public interface IMedia
-    {
-        Task<bool> Initialize();
-
-        bool IsCameraAvailable { get; }
-
-        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
-
-        Task<List<MediaFile>> PickPhotosAsync(PickMediaOptions options);
     }
 }

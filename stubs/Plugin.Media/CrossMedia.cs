@@ -1,4 +1,4 @@
-// Stand-in for Plugin.Media.CrossMedia (Xam.Plugin.Media package): a plain device whose camera
+// Stand-in for Plugin.Media.CrossMedia and its media implementation (Xam.Plugin.Media package): a plain device whose camera
 // and gallery hand out, one by one and sorted by name, the images of folders the host names.
 using System;
 using System.Collections.Generic;
@@ -15,25 +15,25 @@ namespace Plugin.Media
     public static class CrossMedia
     {
         /// <summary>
-        /// Stub-only: folder whose images the camera "takes" (null: every capture is cancelled).
+        /// Stub-only: folder whose images the camera "takes".
         /// </summary>
         public static string CameraFolderPath { get; set; }
 
         /// <summary>
-        /// Stub-only: folder whose images the gallery offers (null: every pick is cancelled).
+        /// Stub-only: folder whose images the gallery offers.
         /// </summary>
         public static string GalleryFolderPath { get; set; }
 
         /// <summary>
         /// The device's media.
         /// </summary>
-        public static IMedia Current { get; } = new FolderMedia();
+        public static FolderMedia Current { get; } = new FolderMedia();
     }
 
     /// <summary>
     /// Camera and gallery of the plain device.
     /// </summary>
-    internal class FolderMedia : IMedia
+    public class FolderMedia
     {
         #region Fields
 
@@ -42,7 +42,7 @@ namespace Plugin.Media
 
         #endregion
 
-        #region IMedia
+        #region Media
 
         public Task<bool> Initialize() => Task.FromResult(true);
 
@@ -68,29 +68,21 @@ namespace Plugin.Media
 
         private MediaFile TakeNext(string p_strFolderPath)
         {
-            if (p_strFolderPath == null || !Directory.Exists(p_strFolderPath))
+            string l_strSource = Directory.GetFiles(p_strFolderPath)
+                .Where((X) => m_arstrImageExtensions.Contains(Path.GetExtension(X).ToLowerInvariant()))
+                .OrderBy((X) => Path.GetFileName(X), StringComparer.Ordinal)
+                .FirstOrDefault((X) => !m_hsHandedOut.Contains(X));
+            if (l_strSource == null)
             {
                 return null;
             }
+            m_hsHandedOut.Add(l_strSource);
 
-            lock (m_hsHandedOut)
-            {
-                string l_strSource = Directory.GetFiles(p_strFolderPath)
-                    .Where((X) => m_arstrImageExtensions.Contains(Path.GetExtension(X).ToLowerInvariant()))
-                    .OrderBy((X) => Path.GetFileName(X), StringComparer.Ordinal)
-                    .FirstOrDefault((X) => !m_hsHandedOut.Contains(X));
-                if (l_strSource == null)
-                {
-                    return null;
-                }
-                m_hsHandedOut.Add(l_strSource);
-
-                string l_strFolder = Path.Combine(Path.GetTempPath(), "Plugin.Media");
-                Directory.CreateDirectory(l_strFolder);
-                string l_strTarget = Path.Combine(l_strFolder, Guid.NewGuid().ToString("N") + Path.GetExtension(l_strSource));
-                File.Copy(l_strSource, l_strTarget);
-                return new MediaFile(l_strTarget);
-            }
+            string l_strFolder = Path.Combine(Path.GetTempPath(), "Plugin.Media");
+            Directory.CreateDirectory(l_strFolder);
+            string l_strTarget = Path.Combine(l_strFolder, Guid.NewGuid().ToString("N") + Path.GetExtension(l_strSource));
+            File.Copy(l_strSource, l_strTarget);
+            return new MediaFile(l_strTarget);
         }
 
         #endregion

@@ -10,8 +10,7 @@ namespace Xamarin.Essentials
     /// </summary>
     public enum BrowserLaunchMode
     {
-        SystemPreferred,
-        External
+        SystemPreferred
     }
 
     /// <summary>

@@ -7,9 +7,7 @@ namespace Xamarin.Essentials
     /// </summary>
     public enum DeviceType
     {
-        Unknown,
-        Physical,
-        Virtual
+        Physical
     }
 
     /// <summary>

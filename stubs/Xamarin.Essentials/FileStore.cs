@@ -63,17 +63,7 @@ namespace Xamarin.Essentials
                     l_dicValues[p_strKey] = p_strValue;
                 }
 
-                string l_strPath = Path.Combine(Platform.DataFolder, m_strFileName);
-                string l_strTempPath = l_strPath + ".tmp";
-                new XDocument(new XElement("Values", l_dicValues.Select((X) => new XElement("Value", new XAttribute("Key", X.Key), X.Value)))).Save(l_strTempPath);
-                if (File.Exists(l_strPath))
-                {
-                    File.Replace(l_strTempPath, l_strPath, null);
-                }
-                else
-                {
-                    File.Move(l_strTempPath, l_strPath);
-                }
+                new XDocument(new XElement("Values", l_dicValues.Select((X) => new XElement("Value", new XAttribute("Key", X.Key), X.Value)))).Save(Path.Combine(Platform.DataFolder, m_strFileName));
             }
         }
 

@@ -25,9 +25,9 @@ namespace Xamarin.Essentials
             Longitude = longitude;
         }
 
-        public double Latitude { get; set; }
+        public double Latitude { get; }
 
-        public double Longitude { get; set; }
+        public double Longitude { get; }
 
         /// <summary>
         /// Haversine distance between two locations.

@@ -11,15 +11,12 @@ namespace Xamarin.Essentials
     /// </summary>
     public enum PermissionStatus
     {
-        Unknown,
         Denied,
-        Disabled,
-        Granted,
-        Restricted
+        Granted
     }
 
     /// <summary>
-    /// Runtime permissions.
+    /// Runtime permissions: denied until requested, then granted (the user taps Allow).
     /// </summary>
     public static class Permissions
     {
@@ -27,42 +24,26 @@ namespace Xamarin.Essentials
 
         #region Static access
 
-        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().CheckStatusAsync();
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission
+            => Task.FromResult(m_hsGranted.Contains(typeof(TPermission)) ? PermissionStatus.Granted : PermissionStatus.Denied);
 
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission
+        {
+            m_hsGranted.Add(typeof(TPermission));
+            return Task.FromResult(PermissionStatus.Granted);
+        }
 
-        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission, new() => new TPermission().ShouldShowRationale();
+        /// <summary>
+        /// False: the user never refused.
+        /// </summary>
+        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission => false;
 
         #endregion
 
         #region Permission classes
 
-        /// <summary>
-        /// A permission: denied until requested, then granted (the user taps Allow).
-        /// </summary>
         public abstract class BasePermission
         {
-            public virtual Task<PermissionStatus> CheckStatusAsync()
-            {
-                lock (m_hsGranted)
-                {
-                    return Task.FromResult(m_hsGranted.Contains(GetType()) ? PermissionStatus.Granted : PermissionStatus.Denied);
-                }
-            }
-
-            public virtual Task<PermissionStatus> RequestAsync()
-            {
-                lock (m_hsGranted)
-                {
-                    m_hsGranted.Add(GetType());
-                }
-                return Task.FromResult(PermissionStatus.Granted);
-            }
-
-            /// <summary>
-            /// False: the user never refused.
-            /// </summary>
-            public virtual bool ShouldShowRationale() => false;
         }
 
         public class LocationWhenInUse : BasePermission

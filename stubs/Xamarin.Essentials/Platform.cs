@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Essentials.Platform (Xamarin.Essentials package): the host hands over
 // its data folder and its main thread here (stub-only Init, the phone's Init takes an Activity).
-using System;
 using System.IO;
 using System.Threading;
 
@@ -11,14 +10,6 @@ namespace Xamarin.Essentials
     /// </summary>
     public static class Platform
     {
-        #region Fields
-
-        private static string m_strDataFolder;
-        private static SynchronizationContext m_scMain;
-        private static Thread m_thMain;
-
-        #endregion
-
         #region Init
 
         /// <summary>
@@ -29,9 +20,9 @@ namespace Xamarin.Essentials
         public static void Init(string p_strDataFolder)
         {
             Directory.CreateDirectory(p_strDataFolder);
-            m_strDataFolder = p_strDataFolder;
-            m_scMain = SynchronizationContext.Current;
-            m_thMain = Thread.CurrentThread;
+            DataFolder = p_strDataFolder;
+            MainContext = SynchronizationContext.Current;
+            MainThreadObject = Thread.CurrentThread;
         }
 
         #endregion
@@ -41,17 +32,17 @@ namespace Xamarin.Essentials
         /// <summary>
         /// Data folder given to Init.
         /// </summary>
-        internal static string DataFolder => m_strDataFolder ?? throw new InvalidOperationException("Xamarin.Essentials.Platform.Init was not called");
+        internal static string DataFolder { get; private set; }
 
         /// <summary>
         /// Main thread given to Init.
         /// </summary>
-        internal static Thread MainThreadObject => m_thMain ?? throw new InvalidOperationException("Xamarin.Essentials.Platform.Init was not called");
+        internal static Thread MainThreadObject { get; private set; }
 
         /// <summary>
         /// SynchronizationContext of the main thread given to Init.
         /// </summary>
-        internal static SynchronizationContext MainContext => m_scMain ?? throw new InvalidOperationException("Xamarin.Essentials.Platform.Init was called without a SynchronizationContext");
+        internal static SynchronizationContext MainContext { get; private set; }
 
         #endregion
     }

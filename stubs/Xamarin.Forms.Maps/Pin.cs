@@ -11,9 +11,6 @@ namespace Xamarin.Forms.Maps
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(
             nameof(Label), typeof(string), typeof(Pin), default(string));
 
-        public static readonly BindableProperty PositionProperty = BindableProperty.Create(
-            nameof(Position), typeof(Position), typeof(Pin), default(Position));
-
         /// <summary>
         /// Raised when the pin's marker is tapped on the map.
         /// </summary>
@@ -25,11 +22,7 @@ namespace Xamarin.Forms.Maps
             set { SetValue(LabelProperty, value); }
         }
 
-        public Position Position
-        {
-            get { return (Position)GetValue(PositionProperty); }
-            set { SetValue(PositionProperty, value); }
-        }
+        public Position Position { get; set; }
 
         /// <summary>
         /// Called by the platform renderer when the pin's marker is tapped.

@@ -16,20 +16,6 @@ namespace ZXing.Net.Mobile.Forms
     /// </summary>
     public class ZXingScannerView : View
     {
-        #region Delegates / events
-
-        /// <summary>
-        /// Handler of a decoded barcode.
-        /// </summary>
-        public delegate void ScanResultDelegate(Result result);
-
-        /// <summary>
-        /// Raised when a barcode is decoded.
-        /// </summary>
-        public event ScanResultDelegate OnScanResult;
-
-        #endregion
-
         #region Stub-only settings
 
         private static readonly string[] m_arstrImageExtensions = { ".jpg", ".jpeg", ".png" };
@@ -46,8 +32,6 @@ namespace ZXing.Net.Mobile.Forms
         public static readonly BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ZXingScannerView), false, propertyChanged: OnScanStateChanged);
 
         public static readonly BindableProperty IsAnalyzingProperty = BindableProperty.Create(nameof(IsAnalyzing), typeof(bool), typeof(ZXingScannerView), true, propertyChanged: OnScanStateChanged);
-
-        public static readonly BindableProperty ResultProperty = BindableProperty.Create(nameof(Result), typeof(Result), typeof(ZXingScannerView), null, BindingMode.OneWayToSource);
 
         public static readonly BindableProperty ScanResultCommandProperty = BindableProperty.Create(nameof(ScanResultCommand), typeof(ICommand), typeof(ZXingScannerView), null);
 
@@ -67,15 +51,6 @@ namespace ZXing.Net.Mobile.Forms
         {
             get { return (bool)GetValue(IsAnalyzingProperty); }
             set { SetValue(IsAnalyzingProperty, value); }
-        }
-
-        /// <summary>
-        /// Last decoded barcode.
-        /// </summary>
-        public Result Result
-        {
-            get { return (Result)GetValue(ResultProperty); }
-            set { SetValue(ResultProperty, value); }
         }
 
         /// <summary>
@@ -100,15 +75,7 @@ namespace ZXing.Net.Mobile.Forms
             }
 
             // The camera's frame is reported later, as on the phone: after the page is shown.
-            SynchronizationContext l_scContext = SynchronizationContext.Current;
-            if (l_scContext == null)
-            {
-                System.Threading.Tasks.Task.Run(() => l_zsvView.ScanFrame());
-            }
-            else
-            {
-                l_scContext.Post((l_oState) => l_zsvView.ScanFrame(), null);
-            }
+            SynchronizationContext.Current.Post((l_oState) => l_zsvView.ScanFrame(), null);
         }
 
         /// <summary>
@@ -116,7 +83,7 @@ namespace ZXing.Net.Mobile.Forms
         /// </summary>
         private void ScanFrame()
         {
-            if (!IsScanning || !IsAnalyzing || CameraFolderPath == null || !Directory.Exists(CameraFolderPath))
+            if (!IsScanning || !IsAnalyzing)
             {
                 return;
             }
@@ -150,8 +117,6 @@ namespace ZXing.Net.Mobile.Forms
                 return;
             }
 
-            Result = l_rResult;
-            OnScanResult?.Invoke(l_rResult);
             if (ScanResultCommand?.CanExecute(l_rResult) == true)
             {
                 ScanResultCommand.Execute(l_rResult);

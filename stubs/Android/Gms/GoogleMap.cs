@@ -58,13 +58,9 @@ namespace Android.Gms.Maps
     /// <summary>
     /// The view showing a GoogleMap. The map is ready at once on this host.
     /// </summary>
-    public class MapView : Android.Views.View
+    public class MapView
     {
         private readonly GoogleMap m_gmMap = new GoogleMap();
-
-        public MapView(Android.Content.Context context) : base(context)
-        {
-        }
 
         public void GetMapAsync(IOnMapReadyCallback callback)
         {

@@ -42,8 +42,8 @@ namespace Android.Gms.Maps.Model
         public LatLng Position { get; private set; }
         public string Title { get; private set; }
         public BitmapDescriptor Icon { get; private set; }
-        public float AnchorU { get; private set; } = 0.5f;
-        public float AnchorV { get; private set; } = 1f;
+        public float AnchorU { get; private set; }
+        public float AnchorV { get; private set; }
 
         public MarkerOptions SetPosition(LatLng latlng)
         {

@@ -10,14 +10,13 @@ namespace Android.Graphics
     }
 
     /// <summary>
-    /// A decoded image that can be written out as JPEG or PNG.
+    /// A decoded image that can be written out as JPEG.
     /// </summary>
     public class Bitmap : IDisposable
     {
         public enum CompressFormat
         {
-            Jpeg,
-            Png
+            Jpeg
         }
 
         public Bitmap(SKBitmap p_skbImage)
@@ -40,7 +39,7 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            using (SKData l_skdData = this.SkiaBitmap.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality))
+            using (SKData l_skdData = this.SkiaBitmap.Encode(SKEncodedImageFormat.Jpeg, quality))
             {
                 l_skdData.SaveTo(stream);
             }

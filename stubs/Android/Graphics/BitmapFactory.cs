@@ -90,8 +90,6 @@ namespace Android.Graphics
                     SKBitmap l_skbSampled = l_skbImage.Resize(new SKImageInfo(l_skbImage.Width / l_nSample, l_skbImage.Height / l_nSample), SKFilterQuality.Medium);
                     l_skbImage.Dispose();
                     l_skbImage = l_skbSampled;
-                    p_boOptions.OutWidth = l_skbImage.Width;
-                    p_boOptions.OutHeight = l_skbImage.Height;
                 }
 
                 return new Bitmap(l_skbImage);

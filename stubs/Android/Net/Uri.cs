@@ -1,18 +1,7 @@
-// Stands in for Android.Net.Uri (Mono.Android).
+// Stands in for Android.Net.Uri (Mono.Android): plain, nothing reads it on this host.
 namespace Android.Net
 {
     public class Uri
     {
-        private readonly string m_strUri;
-
-        public Uri(string p_strUri)
-        {
-            this.m_strUri = p_strUri;
-        }
-
-        public override string ToString()
-        {
-            return this.m_strUri;
-        }
     }
 }

@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace Xamarin.Forms.Maps.Android
 {
-    public class MapRenderer : IOnMapReadyCallback
+    public abstract class MapRenderer : IOnMapReadyCallback
     {
         /// <summary>
         /// Width over height of the portrait phone screen the map fills.
@@ -19,12 +19,9 @@ namespace Xamarin.Forms.Maps.Android
 
         private readonly Dictionary<Pin, Marker> m_dicMarkers = new Dictionary<Pin, Marker>();
 
-        public MapRenderer(Context context)
+        protected MapRenderer(Context context)
         {
-            this.Context = context;
         }
-
-        public Context Context { get; }
 
         public Map Element { get; private set; }
 
@@ -36,13 +33,12 @@ namespace Xamarin.Forms.Maps.Android
         public GoogleMap NativeMap { get; private set; }
 
         /// <summary>
-        /// Attaches the renderer to a map element (null detaches it).
+        /// Attaches the renderer to its map element.
         /// </summary>
         public void SetElement(Map p_mElement)
         {
-            Map l_mOld = this.Element;
             this.Element = p_mElement;
-            this.OnElementChanged(new ElementChangedEventArgs<Map>(l_mOld, p_mElement));
+            this.OnElementChanged(new ElementChangedEventArgs<Map>(null, p_mElement));
         }
 
         /// <summary>
@@ -51,7 +47,7 @@ namespace Xamarin.Forms.Maps.Android
         public Marker GetMarkerForPin(Pin p_pPin)
         {
             Marker l_mMarker;
-            return p_pPin != null && this.m_dicMarkers.TryGetValue(p_pPin, out l_mMarker) ? l_mMarker : null;
+            return this.m_dicMarkers.TryGetValue(p_pPin, out l_mMarker) ? l_mMarker : null;
         }
 
         /// <summary>
@@ -62,28 +58,15 @@ namespace Xamarin.Forms.Maps.Android
             this.Element.SetVisibleRegion(p_msRegion);
         }
 
+        /// <summary>
+        /// Creates the native view and follows the new element's pins and region requests (each
+        /// renderer is given one element on this host).
+        /// </summary>
         protected virtual void OnElementChanged(ElementChangedEventArgs<Map> p_eceArgs)
         {
-            if (p_eceArgs.OldElement != null)
-            {
-                p_eceArgs.OldElement.Pins.CollectionChanged -= this.Pins_CollectionChanged;
-                MessagingCenter.Unsubscribe<Map, MapSpan>(this, Map.MoveToRegionMessageName);
-                this.RemoveMarkers(new List<Pin>(this.m_dicMarkers.Keys));
-            }
-
-            if (p_eceArgs.NewElement != null)
-            {
-                if (this.Control == null)
-                {
-                    this.Control = new MapView(this.Context);
-                }
-                p_eceArgs.NewElement.Pins.CollectionChanged += this.Pins_CollectionChanged;
-                MessagingCenter.Subscribe<Map, MapSpan>(this, Map.MoveToRegionMessageName, (p_mSender, p_msSpan) => this.MoveToRegion(p_msSpan), p_eceArgs.NewElement);
-                if (this.NativeMap != null)
-                {
-                    this.AddMarkers(p_eceArgs.NewElement.Pins);
-                }
-            }
+            this.Control = new MapView();
+            p_eceArgs.NewElement.Pins.CollectionChanged += this.Pins_CollectionChanged;
+            MessagingCenter.Subscribe<Map, MapSpan>(this, Map.MoveToRegionMessageName, (p_mSender, p_msSpan) => this.MoveToRegion(p_msSpan), p_eceArgs.NewElement);
         }
 
         void IOnMapReadyCallback.OnMapReady(GoogleMap p_gmMap)
@@ -92,15 +75,10 @@ namespace Xamarin.Forms.Maps.Android
         }
 
         /// <summary>
-        /// Shows the element's pins and its last requested region, once per native map.
+        /// Shows the element's pins and its last requested region.
         /// </summary>
         protected virtual void OnMapReady(GoogleMap p_gmMap)
         {
-            if (p_gmMap == null || p_gmMap == this.NativeMap)
-            {
-                return;
-            }
-
             this.NativeMap = p_gmMap;
             p_gmMap.MarkerClick += this.NativeMap_MarkerClick;
             this.AddMarkers(this.Element.Pins);
@@ -110,10 +88,7 @@ namespace Xamarin.Forms.Maps.Android
             }
         }
 
-        protected virtual MarkerOptions CreateMarker(Pin p_pPin)
-        {
-            return new MarkerOptions().SetPosition(new LatLng(p_pPin.Position.Latitude, p_pPin.Position.Longitude)).SetTitle(p_pPin.Label);
-        }
+        protected abstract MarkerOptions CreateMarker(Pin p_pPin);
 
         private void AddMarkers(IEnumerable<Pin> p_arpPins)
         {
@@ -138,11 +113,6 @@ namespace Xamarin.Forms.Maps.Android
 
         private void Pins_CollectionChanged(object p_objSender, NotifyCollectionChangedEventArgs p_nccArgs)
         {
-            if (this.NativeMap == null)
-            {
-                return;
-            }
-
             if (p_nccArgs.Action == NotifyCollectionChangedAction.Reset)
             {
                 this.RemoveMarkers(new List<Pin>(this.m_dicMarkers.Keys));
@@ -178,11 +148,6 @@ namespace Xamarin.Forms.Maps.Android
         /// </summary>
         private void MoveToRegion(MapSpan p_msRequested)
         {
-            if (this.NativeMap == null || p_msRequested == null)
-            {
-                return;
-            }
-
             double l_dCosLatitude = Math.Cos(p_msRequested.Center.Latitude * Math.PI / 180.0);
             double l_dWidth = p_msRequested.LongitudeDegrees * l_dCosLatitude;
             double l_dHeight = p_msRequested.LatitudeDegrees;

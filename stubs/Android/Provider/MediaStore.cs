@@ -9,7 +9,7 @@ namespace Android.Provider
         {
             public static Android.Net.Uri GetContentUri(string volumeName)
             {
-                return new Android.Net.Uri("content://media/" + volumeName + "/file");
+                return new Android.Net.Uri();
             }
         }
     }

@@ -62,8 +62,7 @@ namespace Prism.Commands
 
         #region Methods
         public void Execute() => m_aExecute();
-        public bool CanExecute() => m_fCanExecute();
-        protected override bool CanExecuteCore(object p_objParameter) => CanExecute();
+        protected override bool CanExecuteCore(object p_objParameter) => m_fCanExecute();
         protected override void ExecuteCore(object p_objParameter) => Execute();
         #endregion
     }
@@ -87,10 +86,8 @@ namespace Prism.Commands
         #endregion
 
         #region Methods
-        public void Execute(T p_tParameter) => m_aExecute(p_tParameter);
-        public bool CanExecute(T p_tParameter) => m_fCanExecute(p_tParameter);
-        protected override bool CanExecuteCore(object p_objParameter) => CanExecute((T)p_objParameter);
-        protected override void ExecuteCore(object p_objParameter) => Execute((T)p_objParameter);
+        protected override bool CanExecuteCore(object p_objParameter) => m_fCanExecute((T)p_objParameter);
+        protected override void ExecuteCore(object p_objParameter) => m_aExecute((T)p_objParameter);
         #endregion
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Prism.Ioc's IContainerRegistry / IContainerProvider and the RegisterForNavigation
-// extensions (Prism.Core / Prism.Forms, not served).
+// Stand-in for Prism.Ioc's IContainerRegistry and the RegisterForNavigation extensions
+// (Prism.Core / Prism.Forms, not served).
 using System;
 using Prism.Mvvm;
 
@@ -18,36 +18,23 @@ namespace Prism.Ioc
         IContainerRegistry Register(Type p_tFrom, Type p_tTo, string p_strName);
     }
 
-    /// <summary>
-    /// Resolution of the registered (or concrete) types.
-    /// </summary>
-    public interface IContainerProvider
-    {
-        object Resolve(Type p_tType);
-    }
-
     public static class IContainerRegistryExtensions
     {
         /// <summary>
-        /// Registers the page under its class name (or the name given) for navigation.
+        /// Registers the page under its class name for navigation.
         /// </summary>
-        public static void RegisterForNavigation<TView>(this IContainerRegistry p_crRegistry, string p_strName = null) where TView : Xamarin.Forms.Page
+        public static void RegisterForNavigation<TView>(this IContainerRegistry p_crRegistry) where TView : Xamarin.Forms.Page
         {
-            p_crRegistry.Register(typeof(object), typeof(TView), p_strName ?? typeof(TView).Name);
+            p_crRegistry.Register(typeof(object), typeof(TView), typeof(TView).Name);
         }
 
         /// <summary>
         /// Registers the page for navigation with the view model its AutowireViewModel creates.
         /// </summary>
-        public static void RegisterForNavigation<TView, TViewModel>(this IContainerRegistry p_crRegistry, string p_strName = null) where TView : Xamarin.Forms.Page
+        public static void RegisterForNavigation<TView, TViewModel>(this IContainerRegistry p_crRegistry) where TView : Xamarin.Forms.Page
         {
             ViewModelLocator.Register(typeof(TView), typeof(TViewModel));
-            p_crRegistry.RegisterForNavigation<TView>(p_strName);
+            p_crRegistry.RegisterForNavigation<TView>();
         }
-    }
-
-    public static class IContainerProviderExtensions
-    {
-        public static T Resolve<T>(this IContainerProvider p_cpProvider) => (T)p_cpProvider.Resolve(typeof(T));
     }
 }

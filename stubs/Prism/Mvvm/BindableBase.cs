@@ -18,7 +18,7 @@ namespace Prism.Mvvm
         /// <summary>
         /// Stores the value and notifies the change; returns false when the value was already there.
         /// </summary>
-        protected virtual bool SetProperty<T>(ref T p_tStorage, T p_tValue, [CallerMemberName] string p_strPropertyName = null)
+        protected bool SetProperty<T>(ref T p_tStorage, T p_tValue, [CallerMemberName] string p_strPropertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(p_tStorage, p_tValue))
             {
@@ -34,15 +34,7 @@ namespace Prism.Mvvm
         /// </summary>
         protected void RaisePropertyChanged([CallerMemberName] string p_strPropertyName = null)
         {
-            OnPropertyChanged(new PropertyChangedEventArgs(p_strPropertyName));
-        }
-
-        /// <summary>
-        /// Raises PropertyChanged.
-        /// </summary>
-        protected virtual void OnPropertyChanged(PropertyChangedEventArgs p_pceArgs)
-        {
-            PropertyChanged?.Invoke(this, p_pceArgs);
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(p_strPropertyName));
         }
         #endregion
     }

@@ -11,7 +11,7 @@ namespace Prism.Mvvm
 {
     /// <summary>
     /// AutowireViewModel="True" gives the page its view model, created by the container with the
-    /// page's own navigation service as the constructor parameter "navigationService".
+    /// view model's own navigation service as the constructor parameter "navigationService".
     /// </summary>
     public static class ViewModelLocator
     {
@@ -41,19 +41,13 @@ namespace Prism.Mvvm
             {
                 return l_tViewModel;
             }
-            string l_strName = p_tView.FullName.Replace(".Views.", ".ViewModels.");
-            return p_tView.Assembly.GetType(l_strName + (l_strName.EndsWith("View") ? "Model" : "ViewModel"));
+            return p_tView.Assembly.GetType(p_tView.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
         }
 
         private static void OnAutowireViewModelChanged(BindableObject p_boView, object p_objOldValue, object p_objNewValue)
         {
-            Type l_tViewModel = FindViewModelType(p_boView.GetType());
-            if ((bool?)p_objNewValue != true || !(p_boView is Page l_pPage) || l_tViewModel == null)
-            {
-                return;
-            }
             IUnityContainer l_ucContainer = PrismApplication.s_ucContainer;
-            l_pPage.BindingContext = l_ucContainer.Resolve(l_tViewModel, new ParameterOverride("navigationService", new PageNavigationService(l_ucContainer, l_pPage)));
+            p_boView.BindingContext = l_ucContainer.Resolve(FindViewModelType(p_boView.GetType()), new ParameterOverride("navigationService", new PageNavigationService(l_ucContainer)));
         }
         #endregion
     }

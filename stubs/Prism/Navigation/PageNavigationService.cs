@@ -11,7 +11,8 @@ using Xamarin.Forms;
 namespace Prism.Navigation
 {
     /// <summary>
-    /// Navigation service of one page (or of the application when Page is null).
+    /// Navigation service of a page's view model (or of the application), on the application's
+    /// one NavigationPage.
     /// </summary>
     public class PageNavigationService : INavigationService
     {
@@ -21,18 +22,10 @@ namespace Prism.Navigation
         private readonly IUnityContainer m_ucContainer;
         #endregion
 
-        #region Properties
-        /// <summary>
-        /// Page this service navigates from.
-        /// </summary>
-        public Page Page { get; }
-        #endregion
-
         #region Constructors
-        public PageNavigationService(IUnityContainer p_ucContainer, Page p_pPage)
+        public PageNavigationService(IUnityContainer p_ucContainer)
         {
             m_ucContainer = p_ucContainer;
-            Page = p_pPage;
         }
         #endregion
 
@@ -46,8 +39,8 @@ namespace Prism.Navigation
         public async Task NavigateAsync(string p_strName, INavigationParameters p_npParameters)
         {
             INavigationParameters l_npParameters = p_npParameters ?? new NavigationParameters();
-            NavigationPage l_npNavigation = FindNavigationPage();
-            Page l_pFrom = l_npNavigation?.CurrentPage ?? Application.Current.MainPage;
+            NavigationPage l_npNavigation = Application.Current.MainPage as NavigationPage;
+            Page l_pFrom = l_npNavigation?.CurrentPage;
             Page l_pTo = null;
             NavigationPage l_npRoot = null;
             foreach (string l_strSegment in p_strName.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
@@ -55,19 +48,13 @@ namespace Prism.Navigation
                 Page l_pPage = CreatePage(l_strSegment);
                 if (l_pPage is NavigationPage l_npNew)
                 {
-                    Watch(l_npNew);
+                    // Follows the pops made by the user (system back)
+                    l_npNew.Popped += NavigationPage_Popped;
                     l_npNavigation = l_npRoot = l_npNew;
                     continue;
                 }
                 Call<IInitialize>(l_pPage, l_iTarget => l_iTarget.Initialize(l_npParameters));
-                if (l_npNavigation == null)
-                {
-                    Application.Current.MainPage = l_pPage;
-                }
-                else
-                {
-                    await l_npNavigation.PushAsync(l_pPage);
-                }
+                await l_npNavigation.PushAsync(l_pPage);
                 l_pTo = l_pPage;
             }
             if (l_npRoot != null)
@@ -85,11 +72,7 @@ namespace Prism.Navigation
         /// </summary>
         public async Task GoBackAsync(INavigationParameters p_npParameters)
         {
-            NavigationPage l_npNavigation = FindNavigationPage();
-            if (l_npNavigation == null || l_npNavigation.Navigation.NavigationStack.Count < 2)
-            {
-                return;
-            }
+            NavigationPage l_npNavigation = (NavigationPage)Application.Current.MainPage;
             INavigationParameters l_npParameters = p_npParameters ?? new NavigationParameters();
             Page l_pFrom = l_npNavigation.CurrentPage;
             s_bPopping = true;
@@ -106,32 +89,10 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// NavigationPage holding this service's page, else the main page when it is one.
-        /// </summary>
-        private NavigationPage FindNavigationPage()
-        {
-            Element l_eElement = Page;
-            while (l_eElement != null && !(l_eElement is NavigationPage))
-            {
-                l_eElement = l_eElement.Parent;
-            }
-            NavigationPage l_npNavigation = l_eElement as NavigationPage ?? Application.Current.MainPage as NavigationPage;
-            if (l_npNavigation != null)
-            {
-                Watch(l_npNavigation);
-            }
-            return l_npNavigation;
-        }
-
-        /// <summary>
         /// Creates the page registered under the name, with its view model and its tabs' ones.
         /// </summary>
         private Page CreatePage(string p_strName)
         {
-            if (!m_ucContainer.IsRegistered(typeof(object), p_strName))
-            {
-                throw new InvalidOperationException("No page registered for navigation under the name " + p_strName);
-            }
             Page l_pPage = (Page)m_ucContainer.Resolve(typeof(object), p_strName);
             if (l_pPage is MultiPage<Page> l_mpPage)
             {
@@ -148,17 +109,7 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// Follows the pops made by the user (system back) on the NavigationPage.
-        /// </summary>
-        private static void Watch(NavigationPage p_npNavigation)
-        {
-            p_npNavigation.Popped -= NavigationPage_Popped;
-            p_npNavigation.Popped += NavigationPage_Popped;
-        }
-
-        /// <summary>
-        /// Calls the action on the page, its view model and those of its tabs (the current page of a
-        /// NavigationPage), each object once.
+        /// Calls the action on the page's view model and those of its tabs, each object once.
         /// </summary>
         private static void Call<T>(Page p_pPage, Action<T> p_aAction) where T : class
         {
@@ -172,17 +123,10 @@ namespace Prism.Navigation
 
         private static void CollectTargets(Page p_pPage, List<object> p_lTargets)
         {
-            if (p_pPage is NavigationPage l_npNavigation)
+            object l_objTarget = p_pPage?.BindingContext;
+            if (l_objTarget != null && !p_lTargets.Contains(l_objTarget))
             {
-                CollectTargets(l_npNavigation.CurrentPage, p_lTargets);
-                return;
-            }
-            foreach (object l_objTarget in new object[] { p_pPage, p_pPage?.BindingContext })
-            {
-                if (l_objTarget != null && !p_lTargets.Contains(l_objTarget))
-                {
-                    p_lTargets.Add(l_objTarget);
-                }
+                p_lTargets.Add(l_objTarget);
             }
             if (p_pPage is MultiPage<Page> l_mpPage)
             {

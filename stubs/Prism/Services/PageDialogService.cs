@@ -25,15 +25,7 @@ namespace Prism.Services
         public Task<bool> DisplayAlertAsync(string p_strTitle, string p_strMessage, string p_strAcceptButton, string p_strCancelButton)
             => CurrentPage().DisplayAlert(p_strTitle, p_strMessage, p_strAcceptButton, p_strCancelButton);
 
-        private static Page CurrentPage()
-        {
-            Page l_pPage = Application.Current.MainPage;
-            while (l_pPage is NavigationPage l_npNavigation)
-            {
-                l_pPage = l_npNavigation.CurrentPage;
-            }
-            return l_pPage;
-        }
+        private static Page CurrentPage() => ((NavigationPage)Application.Current.MainPage).CurrentPage;
         #endregion
     }
 }

@@ -22,12 +22,10 @@ namespace Prism.Unity
         #endregion
 
         #region Properties
-        public IContainerProvider Container { get; }
-
         /// <summary>
         /// Application-level navigation (navigates from the main page).
         /// </summary>
-        protected INavigationService NavigationService { get; set; }
+        protected INavigationService NavigationService { get; }
         #endregion
 
         #region Constructors
@@ -35,10 +33,9 @@ namespace Prism.Unity
         {
             UnityContainerExtension l_uceContainer = new UnityContainerExtension();
             s_ucContainer = l_uceContainer.Instance;
-            Container = l_uceContainer;
             l_uceContainer.RegisterSingleton<IPageDialogService, PageDialogService>();
             RegisterTypes(l_uceContainer);
-            NavigationService = new PageNavigationService(s_ucContainer, null);
+            NavigationService = new PageNavigationService(s_ucContainer);
             OnInitialized();
         }
         #endregion
@@ -51,10 +48,9 @@ namespace Prism.Unity
     }
 
     /// <summary>
-    /// Prism's registry and provider over a Unity container (which also builds unregistered
-    /// concrete classes).
+    /// Prism's registry over a Unity container (which also builds unregistered concrete classes).
     /// </summary>
-    public class UnityContainerExtension : IContainerRegistry, IContainerProvider
+    internal class UnityContainerExtension : IContainerRegistry
     {
         #region Properties
         public IUnityContainer Instance { get; } = new UnityContainer();
@@ -72,8 +68,6 @@ namespace Prism.Unity
             Instance.RegisterType(p_tFrom, p_tTo, p_strName, new InjectionConstructor());
             return this;
         }
-
-        public object Resolve(Type p_tType) => Instance.Resolve(p_tType);
         #endregion
     }
 }
