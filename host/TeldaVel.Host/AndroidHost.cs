@@ -312,6 +312,11 @@ namespace TeldaVel.Host
                 l_sbText.AppendLine("=== " + l_pPage?.GetType().Name + " : " + l_pPage?.Title);
                 foreach (var l_pShown in l_pPage is TabbedPage l_tpTabbed ? Enumerable.Prepend(l_tpTabbed.Children, l_tpTabbed) : new[] { l_pPage })
                 {
+                    // Onglets : leur titre, puis leur contenu
+                    if (l_pShown != l_pPage)
+                    {
+                        l_sbText.AppendLine("  [onglet] " + l_pShown.Title);
+                    }
                     Describe(l_pShown, l_sbText, "  ");
                 }
                 return l_sbText.ToString();
@@ -339,12 +344,6 @@ namespace TeldaVel.Host
             string l_strLine = null;
             switch (p_eElement)
             {
-                case Page l_pPage when p_strIndent.Length > 2 || p_eElement is TabbedPage == false:
-                    if (p_strIndent.Length > 2)
-                    {
-                        l_strLine = "[onglet] " + l_pPage.Title;
-                    }
-                    break;
                 case Label l_lLabel:
                     l_strLine = l_lLabel.Text ?? l_lLabel.FormattedText?.ToString();
                     break;
