@@ -332,6 +332,18 @@ namespace WELRINEX.Camera.Droid
                 // would shift the window.
                 if (l_fiSourceFileInfo.LastWriteTimeUtc.Ticks >= p_lCameraStartedTicks)
                 {
+                    // Only pictures are taken: a video or another file that does not decode as an
+                    // image stays in the gallery.
+                    Android.Graphics.BitmapFactory.Options l_boBounds = new Android.Graphics.BitmapFactory.Options
+                    {
+                        InJustDecodeBounds = true
+                    };
+                    _ = Android.Graphics.BitmapFactory.DecodeFile(l_fiSourceFileInfo.FullName, l_boBounds);
+                    if (l_boBounds.OutWidth <= 0)
+                    {
+                        continue;
+                    }
+
                     // A failed move returns null; the resize then returns false on the null path,
                     // so the file is left out of the result rather than failing the whole folder.
                     string l_strDestFilePath = await MoveFileAsync(l_fiSourceFileInfo, p_diDestination.FullName);
@@ -354,13 +366,22 @@ namespace WELRINEX.Camera.Droid
                 }
             }
 
-            // Recursion on sub folders
-            DirectoryInfo[] l_diSnatchSubDirs = p_diSource.GetDirectories();
-
-            foreach (DirectoryInfo l_diSnatchSubDir in l_diSnatchSubDirs)
+            // Recursion on sub folders. An error there (e.g. an unreadable sub folder) ends only
+            // this walk, so the pictures already moved stay in the result.
+            try
             {
-                IEnumerable<string> l_arstrSubFolderSnatchResult = await SnatchPicturesAsync(l_diSnatchSubDir, p_diDestination, p_lCameraStartedTicks, p_nMaxSide, p_nQuality);
-                l_arstrResult.AddRange(l_arstrSubFolderSnatchResult);
+                DirectoryInfo[] l_diSnatchSubDirs = p_diSource.GetDirectories();
+
+                foreach (DirectoryInfo l_diSnatchSubDir in l_diSnatchSubDirs)
+                {
+                    IEnumerable<string> l_arstrSubFolderSnatchResult = await SnatchPicturesAsync(l_diSnatchSubDir, p_diDestination, p_lCameraStartedTicks, p_nMaxSide, p_nQuality);
+                    l_arstrResult.AddRange(l_arstrSubFolderSnatchResult);
+                }
+            }
+            catch (Exception p_exError)
+            {
+                // Do nothing
+                _ = p_exError;
             }
 
             return l_arstrResult;

@@ -78,6 +78,8 @@ namespace WELRINEX.CustomMap
             {
                 this.m_bIsUpdatingMapDisplaySpanFromMapPosition = true;
                 SetValue(MapDisplaySpanProperty, this.VisibleRegion);
+                // Cleared here as well, since a span equal to the current one raises no callback.
+                this.m_bIsUpdatingMapDisplaySpanFromMapPosition = false;
             }
         }
 
@@ -110,6 +112,18 @@ namespace WELRINEX.CustomMap
                         }
                         break;
                     }
+                case NotifyCollectionChangedAction.Replace:
+                    {
+                        foreach (MapElement oRemovedMapElement in p_nccArgs.OldItems)
+                        {
+                            this.MapElements.Remove(oRemovedMapElement);
+                        }
+                        foreach (MapElement oNewMapElement in p_nccArgs.NewItems)
+                        {
+                            this.MapElements.Add(oNewMapElement);
+                        }
+                        break;
+                    }
             }
         }
 
@@ -127,15 +141,24 @@ namespace WELRINEX.CustomMap
             ObservableCollection<MapElement> oOldValue = p_objOldValue as ObservableCollection<MapElement>;
             ObservableCollection<MapElement> oNewValue = p_objNewValue as ObservableCollection<MapElement>;
 
-            // Detach from the old collection first, so its later changes no longer reach this map.
+            // Detach from the old collection first, so its later changes no longer reach this map,
+            // and take its shapes off the map; the new collection's shapes are shown.
             if (oOldValue != null)
             {
                 oOldValue.CollectionChanged -= oCustomMap.Polygons_CollectionChanged;
+                foreach (MapElement oOldMapElement in oOldValue)
+                {
+                    oCustomMap.MapElements.Remove(oOldMapElement);
+                }
             }
 
             if (oNewValue != null)
             {
                 oNewValue.CollectionChanged += oCustomMap.Polygons_CollectionChanged;
+                foreach (MapElement oNewMapElement in oNewValue)
+                {
+                    oCustomMap.MapElements.Add(oNewMapElement);
+                }
             }
         }
 
@@ -148,8 +171,8 @@ namespace WELRINEX.CustomMap
             }
 
             var customMap = p_objBindable as CustomMap;
-            // The flag is cleared here, so only the one change it was set for is skipped. Spans
-            // set through bindings afterwards move the map again.
+            // The flag is cleared here and after the map's own SetValue, so only the one change it
+            // was set for is skipped. Spans set through bindings afterwards move the map again.
             if (customMap.m_bIsUpdatingMapDisplaySpanFromMapPosition)
             {
                 customMap.m_bIsUpdatingMapDisplaySpanFromMapPosition = false;

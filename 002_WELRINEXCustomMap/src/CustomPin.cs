@@ -43,7 +43,7 @@ namespace WELRINEX.CustomMap
                     return;
                 }
 
-                Trace.WriteLine(string.Format("Icon image set to {0} byte(s)", value.Length));
+                Trace.WriteLine(string.Format("Icon image set to {0} byte(s)", value?.Length ?? 0));
                 this.m_arbImage = value;
                 this.IconImageChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -205,9 +205,10 @@ namespace WELRINEX.CustomMap
                 ctx.DrawPicture(svg.Picture, ref tplMatrix);
 
                 using (SKImage jpgImage = SKImage.FromBitmap(tplBitmap))
+                using (SKData pngData = jpgImage.Encode(SKEncodedImageFormat.Png, 100))
                 {
                     this.IconName = p_strName;
-                    this.IconImage = jpgImage.Encode(SKEncodedImageFormat.Png, 100).ToArray();
+                    this.IconImage = pngData.ToArray();
                 }
             }
         }

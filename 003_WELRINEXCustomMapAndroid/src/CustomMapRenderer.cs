@@ -27,8 +27,8 @@ namespace WELRINEX.CustomMap.Android
         /// </summary>
         private CustomMap m_cmCustomMap;
         /// <summary>
-        /// Once set, it stays true for the renderer's lifetime, so a later OnMapReady never
-        /// subscribes again or re-adds pins.
+        /// Once set, it stays true until the Forms element changes, so a later OnMapReady of the
+        /// same element never subscribes again or re-adds pins.
         /// </summary>
         private bool m_bEventsConfigured;
 
@@ -41,6 +41,12 @@ namespace WELRINEX.CustomMap.Android
         /// </summary>
         private BitmapDescriptor GetIconFromByteArray(byte[] p_arbImage)
         {
+            // A pin without an icon image gets the default marker.
+            if (p_arbImage == null)
+            {
+                return null;
+            }
+
             // The bytes must hold a complete encoded image. The decode reads the whole array from
             // offset 0.
             var l_bmpImage = global::Android.Graphics.BitmapFactory.DecodeByteArray(p_arbImage, 0, p_arbImage.Length);
@@ -146,7 +152,7 @@ namespace WELRINEX.CustomMap.Android
             switch (p_mccArgs.Action)
             {
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
-                    // Add and Remove handle every item in the batch. Move and Replace are not
+                    // Add, Remove and Replace handle every item in the batch. Move is not
                     // handled.
                     foreach (var item in p_mccArgs.NewItems)
                         this.AddPin(item as CustomPin);
@@ -155,6 +161,13 @@ namespace WELRINEX.CustomMap.Android
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
                     foreach (var item in p_mccArgs.OldItems)
                         this.RemovePin(item as CustomPin);
+                    break;
+
+                case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
+                    foreach (var item in p_mccArgs.OldItems)
+                        this.RemovePin(item as CustomPin);
+                    foreach (var item in p_mccArgs.NewItems)
+                        this.AddPin(item as CustomPin);
                     break;
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
@@ -187,6 +200,8 @@ namespace WELRINEX.CustomMap.Android
                     this.m_cmCustomMap.PinsSourceChanged -= this.CustomMap_PinsSourceChanged;
                 }
                 this.m_cmCustomMap = null;
+                // The next element's pins and events are set up again once its map is ready.
+                this.m_bEventsConfigured = false;
             }
 
             if (p_eceArgs.NewElement != null)

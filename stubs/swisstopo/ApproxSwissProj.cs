@@ -1,6 +1,6 @@
 // Stand-in for swisstopo's ApproxSwissProj class (namespace swisstopo.geodesy.gpsref): the
-// published approximate formulas between Swiss projection coordinates (LV03, LV95 accepted) and
-// WGS84 (accuracy about 1 m).
+// published approximate formulas between Swiss LV03 projection coordinates and WGS84 (accuracy
+// about 1 m).
 namespace swisstopo.geodesy.gpsref
 {
     /// <summary>
@@ -8,24 +8,10 @@ namespace swisstopo.geodesy.gpsref
     /// </summary>
     public static class ApproxSwissProj
     {
-        #region Constants
-
-        /// <summary>
-        /// LV95 east = LV03 east + 2,000,000 m.
-        /// </summary>
-        private const double LV95EastOffset = 2000000.0;
-
-        /// <summary>
-        /// LV95 north = LV03 north + 1,000,000 m.
-        /// </summary>
-        private const double LV95NorthOffset = 1000000.0;
-
-        #endregion
-
         #region LV03toWGS84
 
         /// <summary>
-        /// Swiss projection coordinates (LV03, or LV95 recognised by its offsets) to WGS84.
+        /// LV03 Swiss projection coordinates to WGS84.
         /// </summary>
         /// <param name="p_dEast">East coordinate (y) in m</param>
         /// <param name="p_dNorth">North coordinate (x) in m</param>
@@ -35,15 +21,6 @@ namespace swisstopo.geodesy.gpsref
         /// <param name="p_dEllHeight">Ellipsoidal height in m</param>
         public static void LV03toWGS84(double p_dEast, double p_dNorth, double p_dHeight, ref double p_dLatitude, ref double p_dLongitude, ref double p_dEllHeight)
         {
-            if (p_dEast > LV95EastOffset)
-            {
-                p_dEast -= LV95EastOffset;
-            }
-            if (p_dNorth > LV95NorthOffset)
-            {
-                p_dNorth -= LV95NorthOffset;
-            }
-
             // Auxiliary values in units of 1000 km from Bern
             double l_dY = (p_dEast - 600000.0) / 1000000.0;
             double l_dX = (p_dNorth - 200000.0) / 1000000.0;

@@ -74,6 +74,22 @@ namespace TeldaVel.Tests
             InstallPackage();
             Start();
             var l_strSupport = RemoteDeviceFolder + "/Support";
+
+            // Sans version distante, l'erreur est montrée et la liste locale aussi
+            var l_strVersion = "/tmp/teldavel-servers/www/Software/TeldaVel/Version.txt";
+            File.Move(l_strVersion, l_strVersion + ".off");
+            try
+            {
+                OpenMenu(5);
+                var l_spvmOffline = WaitForPage<SupportPageViewModel>();
+                WaitUntil(() => l_spvmOffline.HasError && l_spvmOffline.PackageDescriptions.Count == 1 && !l_spvmOffline.IsBusy, "page de support sans version");
+            }
+            finally
+            {
+                File.Move(l_strVersion + ".off", l_strVersion);
+            }
+            Host.Back();
+
             OpenMenu(5);
             var l_spvmSupport = WaitForPage<SupportPageViewModel>();
             WaitUntil(() => l_spvmSupport.PackageDescriptions.Count == 1 && !l_spvmSupport.IsBusy, "page de support");
@@ -87,13 +103,11 @@ namespace TeldaVel.Tests
             RegisterDevice();
             Host.Select("SelectedPackageDescription", 0);
             Host.Tap("SendSelectedPackageCommand");
-            WaitUntil(() => File.Exists(l_strSupport + "/Data.sqlite") && !l_spvmSupport.IsBusy, "package envoyé");
+            WaitUntil(() => File.Exists(l_strSupport + "/" + c_strPackageID + "/Data.sqlite") && !l_spvmSupport.IsBusy, "package envoyé");
             Assert.False(l_spvmSupport.HasError);
 
-            // Le support dépose un package dans le dossier : restauré seulement après Oui
-            Run("bash", Path.Combine(RepositoryFolder, "servers", "servers.sh") + " make-package " + l_strSupport + " " + c_strPackageID);
+            // Le support rend le package sous un autre ID : restauré seulement après Oui
             Directory.Move(l_strSupport + "/" + c_strPackageID, l_strSupport + "/004799");
-            Run("chown", "-R teldavel:teldavel " + l_strSupport);
             Host.AnswerNextAlert(false);
             Host.Tap("RestorePackageCommand");
             Host.WaitIdle();
@@ -106,6 +120,21 @@ namespace TeldaVel.Tests
             OpenMenu(2);
             Assert.Contains("004799", WaitForPage<OpenPackagePageViewModel>().PackageDescriptions.Select((X) => X.ID));
             Directory.Delete(RemoteDeviceFolder, true);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ConnectTrustsTheFirstHostKeyAndThenOnlyIt()
+        {
+            Start();
+            SetSFTPAccount();
+            var l_sdeExchange = new SFTPDataExchange(Settings);
+            await l_sdeExchange.ConnectAsync();
+            await l_sdeExchange.DisconnectAsync();
+            var l_strKnownHost = Path.Combine(DataFolder, "KnownHost.txt");
+            Assert.StartsWith("ssh-", File.ReadAllText(l_strKnownHost));
+
+            File.WriteAllText(l_strKnownHost, "ssh-ed25519 AAAA");
+            await Assert.ThrowsAnyAsync<Exception>(() => l_sdeExchange.ConnectAsync());
         }
 
         [Fact]

@@ -124,7 +124,14 @@ namespace TeldaVel.Tests
             Assert.Equal(500f, l_pSwiss.GetDistance(NewPole(600300f, 200400f)).Value, 3);
             Assert.Equal(1112f, l_pWGS84.GetDistance(new Position(46.01, 7.0)).Value, 0);
             Assert.InRange(NewPole(700000f, 100000f).GetDistance(new Position(46.04413, 8.73050)).Value, 0f, 2f);
+            Assert.InRange(NewPole(2700000f, 1100000f).GetDistance(new Position(46.04413, 8.73050)).Value, 0f, 2f);
             Assert.Null(l_pWGS84.GetDistance(NewPole(null, null)));
+            Assert.Null(NewPole(null, null).GetDistance(new Position(46.0, 7.0)));
+
+            // Systèmes différents : comparés par la position WGS84
+            Assert.InRange(NewPole(700000f, 100000f).GetDistance(NewPole(46.04413f, 8.73050f)).Value, 0f, 2f);
+            Assert.InRange(NewPole(46.04413f, 8.73050f).GetDistance(NewPole(2700000f, 1100000f)).Value, 0f, 2f);
+            Assert.InRange(NewPole(2700000f, 1100000f).GetDistance(NewPole(700300f, 100400f)).Value, 498f, 502f);
         }
     }
 }

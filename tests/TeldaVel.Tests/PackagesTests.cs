@@ -80,6 +80,38 @@ namespace TeldaVel.Tests
         }
 
         [Fact]
+        public void LoadPackagesFailureIsShownAndFreesThePage()
+        {
+            var l_mpvmMain = StartMain();
+            SetSFTPAccount();
+            OpenMenu(1);
+            var l_lpvmLoad = WaitForPage<LoadPackagesPageViewModel>();
+            WaitUntil(() => l_lpvmLoad.PackageDescriptions.Count > 0 && !l_lpvmLoad.IsBusy, "liste du serveur");
+            Settings.SetSFTPPasswordAsync("mauvais1").Wait();
+            Host.Set("IsChecked", "True", 0);
+            Host.Tap("DownloadPackagesCommand");
+            WaitUntil(() => l_lpvmLoad.HasError && !l_lpvmLoad.IsBusy, "erreur de connexion");
+            Assert.Empty(Host.Errors);
+
+            // Retour avec un package mis à jour alors qu'aucun n'est ouvert
+            Host.Back();
+            Host.Main.Invoke(() => l_mpvmMain.OnNavigatedTo(new Prism.Navigation.NavigationParameters { { "PackagesUpdated", null } }));
+            Host.WaitIdle();
+            Assert.Empty(Host.Errors);
+            Assert.Equal(Properties.Resources.NoPackage, l_mpvmMain.PackageDescription);
+        }
+
+        [Fact]
+        public void PolesOfAPostSkipAStartWithoutPoles()
+        {
+            var l_pPost = new Post { ID = Guid.NewGuid() };
+            var l_sStart = new Start { ID = Guid.NewGuid(), PostID = l_pPost.ID };
+            l_sStart.AssignPoles(new System.Collections.Generic.List<Pole> { new Pole { StartID = l_sStart.ID } });
+            l_pPost.AssignStarts(new System.Collections.Generic.List<Start> { new Start { ID = Guid.NewGuid(), PostID = l_pPost.ID }, l_sStart });
+            Assert.Single(l_pPost.Poles);
+        }
+
+        [Fact]
         public void OpenPackageShowsItsPolesAndIsReopenedAtTheNextStart()
         {
             InstallPackage();

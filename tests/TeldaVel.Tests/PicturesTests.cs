@@ -117,6 +117,7 @@ namespace TeldaVel.Tests
         {
             var l_strFirst = (await NewManager().TidyPicturesAsync(WriteJpegs(Path.Combine(DataFolder, "Raw"), "x.jpg"), s_gAB12))[0];
             await NewManager().MarkPictureToDeleteAsync(l_strFirst);
+            Assert.Equal(0, NewManager().PicturesToSendCount);
 
             var l_pm = NewManager();
             Assert.Empty(await l_pm.GetPicturesFilesPathsAsync(s_gAB12));

@@ -102,5 +102,21 @@ namespace WELRINEX.Tests
             Assert.Equal(new[] { "A.jpg", "A(00).jpg", "A(01).jpg" }, l_arstrMoved.ConvertAll(Path.GetFileName));
             Assert.True(File.Exists(l_strOld));
         }
+
+        [Fact]
+        public async Task Snatch_LeavesOtherFilesAndKeepsMovedPicturesWhenASubFolderFails()
+        {
+            long l_lStart = DateTime.UtcNow.AddSeconds(-1).Ticks; // file times lag the clock by a few ms
+            this.Photo("DCIM/A.jpg", 100, 100);
+            string l_strVideo = Path.Combine(this.m_strRoot, "DCIM", "VID.mp4");
+            File.WriteAllBytes(l_strVideo, new byte[] { 0, 0, 0, 0x18, 0x66, 0x74, 0x79, 0x70 });
+            // A sub folder linked to its parent: the walk fails once the path has too many links
+            Directory.CreateSymbolicLink(Path.Combine(this.m_strRoot, "DCIM", "Loop"), Path.Combine(this.m_strRoot, "DCIM"));
+
+            var l_arstrMoved = await this.m_csCamera.SnatchPicturesAsync(l_lStart, Path.Combine(this.m_strRoot, "app"), 1600, 80);
+
+            Assert.Equal(new[] { "A.jpg" }, l_arstrMoved.ConvertAll(Path.GetFileName));
+            Assert.True(File.Exists(l_strVideo));
+        }
     }
 }

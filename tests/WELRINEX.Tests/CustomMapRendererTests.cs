@@ -54,10 +54,11 @@ namespace WELRINEX.Tests
         [Fact]
         public void PinChanges_UpdateTheirMarker()
         {
-            CustomPin l_cpPin = Pin("P1", 46.5);
+            // Added before its icon is set: the default marker
+            CustomPin l_cpPin = new CustomPin { Label = "P1", Position = new Position(46.5, 6.6) };
             this.Show(l_cpPin);
             Marker l_mMarker = this.m_cmrRenderer.GetMarkerForPin(l_cpPin);
-            BitmapDescriptor l_bdOld = l_mMarker.Icon;
+            Assert.Null(l_mMarker.Icon);
 
             l_cpPin.Label = "P1 bis";
             l_cpPin.SetLocation(46.7, 6.8);
@@ -65,7 +66,7 @@ namespace WELRINEX.Tests
 
             Assert.Equal("P1 bis", l_mMarker.Title);
             Assert.Equal((46.7, 6.8), (l_mMarker.Position.Latitude, l_mMarker.Position.Longitude));
-            Assert.NotSame(l_bdOld, l_mMarker.Icon);
+            Assert.NotNull(l_mMarker.Icon);
         }
 
         [Fact]

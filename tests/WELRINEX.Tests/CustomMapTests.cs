@@ -73,23 +73,25 @@ namespace WELRINEX.Tests
         }
 
         [Fact]
-        public void PolygonsSource_RemoveResetAndReplacedSource()
+        public void PolygonsSource_ShownRemovedReplacedResetAndReplacedSource()
         {
             CustomMap.CustomMap l_cmMap = new CustomMap.CustomMap();
-            ObservableCollection<MapElement> l_armeOld = new ObservableCollection<MapElement> { new Shape() };
+            Shape l_sFirst = new Shape(), l_sA = new Shape(), l_sB = new Shape();
+            ObservableCollection<MapElement> l_armeOld = new ObservableCollection<MapElement> { l_sFirst };
             l_cmMap.PolygonsSource = l_armeOld;
-            Shape l_sA = new Shape(), l_sB = new Shape();
             l_armeOld.Add(l_sA);
             l_armeOld.Add(l_sB);
             l_armeOld.Remove(l_sA);
-            Assert.Equal(new MapElement[] { l_sB }, l_cmMap.MapElements);
+            l_armeOld[0] = l_sA;
+            Assert.Equal(new MapElement[] { l_sB, l_sA }, l_cmMap.MapElements);
             l_cmMap.MapElements.Add(new Shape());
             l_armeOld.Clear();
             Assert.Empty(l_cmMap.MapElements);
 
-            l_cmMap.PolygonsSource = new ObservableCollection<MapElement>();
             l_armeOld.Add(l_sA);
-            Assert.Empty(l_cmMap.MapElements);
+            l_cmMap.PolygonsSource = new ObservableCollection<MapElement> { l_sB };
+            l_armeOld.Add(l_sFirst);
+            Assert.Equal(new MapElement[] { l_sB }, l_cmMap.MapElements);
         }
 
         [Fact]
@@ -104,6 +106,12 @@ namespace WELRINEX.Tests
             MapSpan l_msAsked = new MapSpan(new Position(46.6, 6.7), 0.02, 0.02);
             l_cmMap.MapDisplaySpan = l_msAsked;
             Assert.Same(l_msAsked, l_cmMap.LastMoveToRegion);
+
+            // The map shows exactly the span asked: the next bound span still moves it
+            l_cmMap.SetVisibleRegion(new MapSpan(new Position(46.6, 6.7), 0.02, 0.02));
+            MapSpan l_msNext = new MapSpan(new Position(46.5, 6.6), 0.02, 0.02);
+            l_cmMap.MapDisplaySpan = l_msNext;
+            Assert.Same(l_msNext, l_cmMap.LastMoveToRegion);
         }
 
         [Fact]

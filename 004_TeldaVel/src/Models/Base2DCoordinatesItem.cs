@@ -70,8 +70,8 @@ namespace TeldaVel.Models
                 if (CoordinateX == null || CoordinateY == null)
                     return null;
 
-                // LV95 values are also passed to the LV03 conversion here, because
-                // IsSwissCoordSystem accepts both systems.
+                // LV95 values are also passed to GetWGS84Coordinates, which brings them back to
+                // LV03 before the conversion.
                 if (IsSwissCoordSystem)
                     m_pfPosition = InternalGetWGS84Coordinates();
                 else
@@ -150,6 +150,12 @@ namespace TeldaVel.Models
             // order. For example, (180000, 600000) becomes east 600000, north 180000.
             Double dSwissX = Math.Max(p_fCoordinateX, p_fCoordinateY);
             Double dSwissY = Math.Min(p_fCoordinateX, p_fCoordinateY);
+            // The conversion takes LV03: LV95 is LV03 plus 2,000,000 m east and 1,000,000 m north.
+            if (GetIsLV95SwissCoordSystem((float)dSwissX, (float)dSwissY))
+            {
+                dSwissX -= 2000000;
+                dSwissY -= 1000000;
+            }
             // Without a height, the Swiss average altitude of 548 m is used; it only slightly
             // changes the result.
             Double dSwissAltitude = p_fCoordinateZ.HasValue ? p_fCoordinateZ.Value : SwitzerlandAvgAltitude;
@@ -271,11 +277,19 @@ namespace TeldaVel.Models
         /// <returns>Distance en mètres</returns>
         public float? GetDistance(Position p_pPosition)
         {
+            if (!HasCoordinates)
+                return null;
+
             PointF? curPosition;
             // The target is converted into this item's own system, so the distance is a plane
             // distance in Swiss metres or a great-circle distance.
             if (IsSwissCoordSystem)
+            {
                 curPosition = GetLV03SwisCoordinates(p_pPosition.Latitude, p_pPosition.Longitude, null);
+                // LV95 is LV03 plus 2,000,000 m east and 1,000,000 m north.
+                if (IsLV95SwissCoordSystem)
+                    curPosition = new PointF(curPosition.Value.X + 2000000, curPosition.Value.Y + 1000000);
+            }
             else
             {
                 double dLatitude = p_pPosition.Latitude;
@@ -283,8 +297,6 @@ namespace TeldaVel.Models
                 curPosition = new PointF((float)dLatitude, (float)dLongitude);
             }
 
-            // GetDistance(float, float) does not check HasCoordinates, so an item without
-            // coordinates throws here.
             return GetDistance(curPosition.Value.X, curPosition.Value.Y);
         }
 
@@ -304,8 +316,11 @@ namespace TeldaVel.Models
             if (!p_bciItem.HasCoordinates)
                 return null;
 
-            // Passes the other item's raw coordinates, which assumes both items use the same
-            // system.
+            // An item of another system is compared through its WGS84 position.
+            if (IsLV03SwissCoordSystem != p_bciItem.IsLV03SwissCoordSystem || IsLV95SwissCoordSystem != p_bciItem.IsLV95SwissCoordSystem)
+                return GetDistance(new Position(p_bciItem.Position.Value.X, p_bciItem.Position.Value.Y));
+
+            // Passes the other item's raw coordinates, both items being in the same system.
             return GetDistance(p_bciItem.CoordinateX.Value, p_bciItem.CoordinateY.Value);
         }
 

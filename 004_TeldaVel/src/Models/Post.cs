@@ -48,7 +48,8 @@ namespace TeldaVel.Models
 				var l_sStarts = Starts;
 				if (l_sStarts == null) { return l_arpResult; }
 
-				l_sStarts.ForEach(X => l_arpResult.AddRange(X.Poles));
+				// A start whose poles were never assigned or added has none to give.
+				l_sStarts.ForEach(X => l_arpResult.AddRange(X.Poles ?? new List<Pole>()));
 				return l_arpResult;
 			}
 		}

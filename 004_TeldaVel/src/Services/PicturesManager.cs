@@ -175,6 +175,10 @@ namespace TeldaVel.Services
 
         public List<string> GetPicturesToSendFilePaths()
         {
+            // The deletion list is needed to leave the marked pictures out. It is loaded off the
+            // calling thread, which may be the main thread.
+            Task.Run(LoadPicturesToDeleteAsync).Wait();
+
             string l_strToSendFolderPath = GetPicturesFolderPath(FolderTypes.ToSend);
             List<string> l_arstrResult = new List<string>();
 

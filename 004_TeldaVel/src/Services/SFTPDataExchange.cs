@@ -1,5 +1,6 @@
 using TeldaVel.Models;
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
 using SQLite;
 using System;
@@ -113,6 +114,7 @@ namespace TeldaVel.Services
             if (m_scClient == null)
             {
                 m_scClient = new SftpClient("sftp.example", l_strUserName, l_strPassword);
+                m_scClient.HostKeyReceived += SftpClient_HostKeyReceived;
             }
 
             if (!m_scClient.IsConnected)
@@ -359,7 +361,13 @@ namespace TeldaVel.Services
 
             await EnsureRemoteDirectoryExistsAsync(RemoteDeviceSupportFolderPath);
 
-            await UploadDirectoryAsync(p_strPackageFolderPath, RemoteDeviceSupportFolderPath);
+            // The package keeps its own folder, as the restore expects it.
+            string l_strRemotePackageFolderPath = RemoteDeviceSupportFolderPath
+                + FOLDER_SEPARATOR + Path.GetFileName(p_strPackageFolderPath);
+
+            await EnsureRemoteDirectoryExistsAsync(l_strRemotePackageFolderPath);
+
+            await UploadDirectoryAsync(p_strPackageFolderPath, l_strRemotePackageFolderPath);
         }
 
         public async Task RestorePackageFromSupportAsync()
@@ -372,10 +380,13 @@ namespace TeldaVel.Services
         public async Task<Version> GetRemoteSoftwareVersionAsync()
         {
 
-            WebClient l_wcClient = new WebClient();
-            Uri l_uriDistantVersion = new Uri(REMOTE_HTTP_UPDATE_FOLDER + "Version.txt");
+            string l_strVersion;
+            using (WebClient l_wcClient = new WebClient())
+            {
+                Uri l_uriDistantVersion = new Uri(REMOTE_HTTP_UPDATE_FOLDER + "Version.txt");
      
-            string l_strVersion = await l_wcClient.DownloadStringTaskAsync(l_uriDistantVersion);
+                l_strVersion = await l_wcClient.DownloadStringTaskAsync(l_uriDistantVersion);
+            }
 
             if (Version.TryParse(l_strVersion, out Version l_verRemote))
             {
@@ -385,6 +396,23 @@ namespace TeldaVel.Services
             return null;
         }
 
+
+        /// <summary>
+        /// The server's host key is trusted on first use, then it must stay the same: another key
+        /// stops the connection before the password is sent.
+        /// </summary>
+        void SftpClient_HostKeyReceived(object p_objSender, HostKeyEventArgs p_hkeArgs)
+        {
+            string l_strKnownHostFilePath = Path.Combine(m_asSettings.LocalApplicationFolderPath, "KnownHost.txt");
+            string l_strHostKey = p_hkeArgs.HostKeyName + " " + Convert.ToBase64String(p_hkeArgs.HostKey);
+
+            if (!File.Exists(l_strKnownHostFilePath))
+            {
+                File.WriteAllText(l_strKnownHostFilePath, l_strHostKey);
+            }
+
+            p_hkeArgs.CanTrust = File.ReadAllText(l_strKnownHostFilePath) == l_strHostKey;
+        }
 
         XmlDocument CreatePendingXMLDocument(string p_strTableName, DataOperations p_doOperation)
         {

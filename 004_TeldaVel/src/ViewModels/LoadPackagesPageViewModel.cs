@@ -84,47 +84,54 @@ namespace TeldaVel.ViewModels
         #region Methods
 
         /// <summary>
-        /// There is no try/catch here: an exception from connecting or downloading leaves IsBusy
-        /// and the progress display set and skips reopening the package.
+        /// An exception from connecting or downloading is shown in the footer; the page is then
+        /// freed and a closed package reopened as after a download.
         /// </summary>
         private async Task DownloadPackagesAsync()
         {
             //Info
             IsBusy = true; HasError = false;
 
-            //Connect
-            await CloudConnectAsync();
-
-            //Update activity progress
-            IsProgressVisible = true;
-            ActivityIcon = "Download";
-
-            //Download packages
-            List<PackageDescriptionAndCheck> l_arpdcPackages = PackageDescriptions.Where(X => X.IsChecked).ToList();
-            // One-based counter for the progress text, e.g. "2 of 5" on the second of five checked
-            // packages.
-            Int32 l_nIndex = 0;
-
             //Deactivate current Package if it is updated
             TeldaVel.Models.PackageDescription l_pdDatabasePackageDescription = m_dsData.CurrentPackage?.Description;
 
-            foreach (PackageDescriptionAndCheck l_pdcCurrent in l_arpdcPackages)
+            try
             {
-                //Update Progress
-                l_nIndex++;
-                ActivityDescription = String.Format(TeldaVel.Properties.Resources.DownloadingPackageProgress, l_nIndex, l_arpdcPackages.Count);
+                //Connect
+                await CloudConnectAsync();
 
-                //Deactivate current package if it is updated                
-                if (l_pdcCurrent.Package.ID == l_pdDatabasePackageDescription?.ID)
+                //Update activity progress
+                IsProgressVisible = true;
+                ActivityIcon = "Download";
+
+                //Download packages
+                List<PackageDescriptionAndCheck> l_arpdcPackages = PackageDescriptions.Where(X => X.IsChecked).ToList();
+                // One-based counter for the progress text, e.g. "2 of 5" on the second of five checked
+                // packages.
+                Int32 l_nIndex = 0;
+
+                foreach (PackageDescriptionAndCheck l_pdcCurrent in l_arpdcPackages)
                 {
-                    // The open package is closed before its own download so it is not in use while
-                    // being overwritten.
-                    await m_dsData.SetCurrentPackageAsync(null);
-                    m_bCurrentPackageUpdated = true;
-                }
+                    //Update Progress
+                    l_nIndex++;
+                    ActivityDescription = String.Format(TeldaVel.Properties.Resources.DownloadingPackageProgress, l_nIndex, l_arpdcPackages.Count);
 
-                //Download and save the package
-                await CloudDataExchange.DownloadPackageAsync(l_pdcCurrent.Package.ID);
+                    //Deactivate current package if it is updated                
+                    if (l_pdcCurrent.Package.ID == l_pdDatabasePackageDescription?.ID)
+                    {
+                        // The open package is closed before its own download so it is not in use while
+                        // being overwritten.
+                        await m_dsData.SetCurrentPackageAsync(null);
+                        m_bCurrentPackageUpdated = true;
+                    }
+
+                    //Download and save the package
+                    await CloudDataExchange.DownloadPackageAsync(l_pdcCurrent.Package.ID);
+                }
+            }
+            catch (Exception p_exError)
+            {
+                SetError(p_exError);
             }
 
             //Disconnect

@@ -539,14 +539,15 @@ namespace TeldaVel.ViewModels
                 return null;
             }
 
-            // Calcul
-            var l_dDegree = Math.Floor(p_dValue.Value);
+            // Calcul, sur la valeur absolue (le signe est affiché devant)
+            var l_dAbsolute = Math.Abs(p_dValue.Value);
+            var l_dDegree = Math.Floor(l_dAbsolute);
             // Degrees, minutes, seconds and tenths of a second are each taken from the fractional
             // part of the previous unit. Example: 45.5125 gives 45, 0.5125*60 = 30.75 min, 0.75*60
             // = 45 s and 0 tenths, shown as 45°30'45"00.
-            var temp = (p_dValue.Value - l_dDegree) * 60;
-            // The third format field is seconds and the fourth is tenths. Math.Floor rounds toward
-            // negative infinity, so -1.5 gives degree -2 and 30 minutes.
+            var temp = (l_dAbsolute - l_dDegree) * 60;
+            // The third format field is seconds and the fourth is tenths. A negative value keeps
+            // its sign in front, so -1.5 gives -01°30'00"00.
             var l_dMinute = (temp - Math.Floor(temp)) * 60;
             var l_dSeconde = (l_dMinute - Math.Floor(l_dMinute)) * 10;
             temp = Math.Floor(temp);
@@ -554,7 +555,7 @@ namespace TeldaVel.ViewModels
             l_dSeconde = Math.Floor(l_dSeconde);
 
             // Affiche
-            return string.Format("{0:00}°{1:00}'{2:00}\"{3:00}", l_dDegree, temp, l_dMinute, l_dSeconde);
+            return (p_dValue.Value < 0 ? "-" : "") + string.Format("{0:00}°{1:00}'{2:00}\"{3:00}", l_dDegree, temp, l_dMinute, l_dSeconde);
         }
 
         /// <summary>
@@ -1266,7 +1267,7 @@ namespace TeldaVel.ViewModels
             }
 
             // Package mis à jour ?
-            if (p_npParameters.ContainsKey("PackagesUpdated"))
+            if (p_npParameters.ContainsKey("PackagesUpdated") && CurrentPackage != null)
             {
                 // Recharge le package
                 await LoadPackageAsync(CurrentPackage.Description);

@@ -218,6 +218,7 @@ namespace TeldaVel.ViewModels
 			// The database backup runs even when earlier steps failed, so the current package is
 			// still saved to the cloud.
 			SendCurrentPackageStatus = TaskStatus.Running;
+			bool l_bBackupFailed = false;
 			try
 			{
 				// The backup is written to a Temp subfolder of the application folder, which is
@@ -233,8 +234,10 @@ namespace TeldaVel.ViewModels
 			catch (System.Exception e)
 			{
 				SetError(e);
+				l_bBackupFailed = true;
 			}
-			SendCurrentPackageStatus = HasError ? TaskStatus.Failed : TaskStatus.Succeed;
+			// Only the backup's own failure marks it, not an error of an earlier step.
+			SendCurrentPackageStatus = l_bBackupFailed ? TaskStatus.Failed : TaskStatus.Succeed;
 
 			// Disconnect runs on every path, since each step catches its own exceptions.
 			await CloudDisconnectAsync();

@@ -208,7 +208,16 @@ namespace TeldaVel.ViewModels
 				// list is replaced only after that await.
 				System.Collections.Generic.List<PackageDescription> l_arpdPackages = CloudDataExchange.GetLocalPackagesList();
 
-				RemoteVersion = await CloudDataExchange.GetRemoteSoftwareVersionAsync();
+				// Without the remote version (no network), the error is shown in the footer and the
+				// local list still is.
+				try
+				{
+					RemoteVersion = await CloudDataExchange.GetRemoteSoftwareVersionAsync();
+				}
+				catch (Exception e)
+				{
+					SetError(e);
+				}
 
 				PackageDescriptions.Clear();
 				l_arpdPackages.ForEach(X => PackageDescriptions.Add(X));

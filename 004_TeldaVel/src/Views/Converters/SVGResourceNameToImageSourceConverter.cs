@@ -130,6 +130,13 @@ namespace TeldaVel.Views.Converters
 			
 			SKImage l_siImage = SKImage.FromBitmap(l_skbimSVGBitmap);
 			
+			// The image holds its own copy of the pixels, so the drawing objects are released.
+			l_skcvCanvas.Dispose();
+			l_skpPaint.Dispose();
+			l_skcfColorFilter?.Dispose();
+			l_skbimSVGBitmap.Dispose();
+			l_svgImage.Dispose();
+			
 			// Every stream request re-encodes the same image, so the source can be read more than
 			// once.
 			return ImageSource.FromStream(()=>
