@@ -80,8 +80,7 @@ namespace WELRINEX.Camera.Droid
             DirectoryInfo l_diDestination = new DirectoryInfo(p_strDestFolderPath);
 
             // Any external storage of the device may have been used to store pictures: esp. SD card
-            IEnumerable<string> l_arstrPicturesGalleryFolderPath = PicturesGalleryFolderPaths;
-            foreach (string l_strPicturesGalleryFolderPath in l_arstrPicturesGalleryFolderPath)
+            foreach (string l_strPicturesGalleryFolderPath in PicturesGalleryFolderPaths)
             {
                 // A folder is searched only while external storage is mounted. An error in one
                 // gallery folder skips that folder but does not stop the others.
@@ -219,15 +218,15 @@ namespace WELRINEX.Camera.Droid
             Java.IO.File l_jfToRemove = new Java.IO.File(p_strFilePath);
 
             Android.Content.ContentResolver l_crResolver = Android.App.Application.Context.ContentResolver;
-            Android.Net.Uri l_uriUriExternal = Android.Provider.MediaStore.Files.GetContentUri("external");
+            Android.Net.Uri l_uriExternal = Android.Provider.MediaStore.Files.GetContentUri("external");
 
             // The MediaStore row is matched on its stored file path. The canonical path is tried
             // first, and the absolute path is tried only when nothing was deleted, since the
             // stored form can differ when the path contains links.
-            int l_nRowsDeleted = l_crResolver.Delete(l_uriUriExternal, c_strContentResolverDataColumn, new string[] { l_jfToRemove.CanonicalPath });
+            int l_nRowsDeleted = l_crResolver.Delete(l_uriExternal, c_strContentResolverDataColumn, new string[] { l_jfToRemove.CanonicalPath });
             if (l_nRowsDeleted == 0)
             {
-                l_crResolver.Delete(l_uriUriExternal, c_strContentResolverDataColumn, new string[] { l_jfToRemove.AbsolutePath });
+                l_crResolver.Delete(l_uriExternal, c_strContentResolverDataColumn, new string[] { l_jfToRemove.AbsolutePath });
             }
         }
 
@@ -323,9 +322,9 @@ namespace WELRINEX.Camera.Droid
             List<string> l_arstrResult = new List<string>();
 
             // Files taken with the camera since the beginning of the camera
-            FileInfo[] l_farstrPlistFilePaths = p_diSource.GetFiles();
+            FileInfo[] l_arfiSourceFiles = p_diSource.GetFiles();
 
-            foreach (FileInfo l_fiSourceFileInfo in l_farstrPlistFilePaths)
+            foreach (FileInfo l_fiSourceFileInfo in l_arfiSourceFiles)
             {
                 // Only files written at or after the camera start time are taken, so the ticks
                 // must be on the same UTC tick scale as LastWriteTimeUtc.Ticks; a local-time value

@@ -204,8 +204,8 @@ namespace WELRINEX.CustomMap
                 ctx.Clear(SKColors.Transparent);
                 ctx.DrawPicture(svg.Picture, ref tplMatrix);
 
-                using (SKImage jpgImage = SKImage.FromBitmap(tplBitmap))
-                using (SKData pngData = jpgImage.Encode(SKEncodedImageFormat.Png, 100))
+                using (SKImage skImage = SKImage.FromBitmap(tplBitmap))
+                using (SKData pngData = skImage.Encode(SKEncodedImageFormat.Png, 100))
                 {
                     this.IconName = p_strName;
                     this.IconImage = pngData.ToArray();

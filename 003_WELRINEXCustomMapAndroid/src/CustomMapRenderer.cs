@@ -67,7 +67,7 @@ namespace WELRINEX.CustomMap.Android
             l_moMarkerOptions.SetIcon(this.GetIconFromByteArray(pin.IconImage));
             // 0.5, 0.5 centres the icon on the position instead of the default bottom-centre
             // anchor.
-            l_moMarkerOptions.Anchor((Single)0.5, (Single)0.5); //add offset
+            l_moMarkerOptions.Anchor(0.5f, 0.5f); //add offset
             
             return l_moMarkerOptions;
         }
@@ -147,26 +147,26 @@ namespace WELRINEX.CustomMap.Android
             }
         }
 
-        private void PinsSource_CollectionChanged(object p_objSender, System.Collections.Specialized.NotifyCollectionChangedEventArgs p_mccArgs)
+        private void PinsSource_CollectionChanged(object p_objSender, System.Collections.Specialized.NotifyCollectionChangedEventArgs p_nccArgs)
         {
-            switch (p_mccArgs.Action)
+            switch (p_nccArgs.Action)
             {
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
                     // Add, Remove and Replace handle every item in the batch. Move is not
                     // handled.
-                    foreach (var item in p_mccArgs.NewItems)
+                    foreach (var item in p_nccArgs.NewItems)
                         this.AddPin(item as CustomPin);
                     break;
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                    foreach (var item in p_mccArgs.OldItems)
+                    foreach (var item in p_nccArgs.OldItems)
                         this.RemovePin(item as CustomPin);
                     break;
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
-                    foreach (var item in p_mccArgs.OldItems)
+                    foreach (var item in p_nccArgs.OldItems)
                         this.RemovePin(item as CustomPin);
-                    foreach (var item in p_mccArgs.NewItems)
+                    foreach (var item in p_nccArgs.NewItems)
                         this.AddPin(item as CustomPin);
                     break;
 
@@ -234,7 +234,7 @@ namespace WELRINEX.CustomMap.Android
             }
         }
 
-        private void CustomPin_Clicked(object p_objSender, PinClickedEventArgs p_pceAArgs)
+        private void CustomPin_Clicked(object p_objSender, PinClickedEventArgs p_pceArgs)
         {
             var pin = p_objSender as CustomPin;
             m_cmCustomMap.SelectedPin = pin;
@@ -255,7 +255,7 @@ namespace WELRINEX.CustomMap.Android
             l_mMarker.Title = pin.Label;
         }
 
-        private void CustomPin_IconImageChanged(object p_objSender, EventArgs l_eaArgs)
+        private void CustomPin_IconImageChanged(object p_objSender, EventArgs p_eaArgs)
         {
             var pin = p_objSender as CustomPin;
             var marker = this.GetMarkerForPin(pin);
@@ -266,7 +266,7 @@ namespace WELRINEX.CustomMap.Android
             this.SetMarkerImage(marker, pin.IconImage);
         }
 
-        private void CustomPin_PositionChanged(object p_objSender, EventArgs l_eaArgs)
+        private void CustomPin_PositionChanged(object p_objSender, EventArgs p_eaArgs)
         {
             var pin = p_objSender as CustomPin;
             var marker = this.GetMarkerForPin(pin);
@@ -276,7 +276,7 @@ namespace WELRINEX.CustomMap.Android
             }
         }
 
-        private void CustomPin_Deleted(object p_objSender, EventArgs l_eaArgs)
+        private void CustomPin_Deleted(object p_objSender, EventArgs p_eaArgs)
         {
             // This goes through RemovePin, so a pin that deletes itself is unsubscribed as well as
             // removed from the map's Pins.
