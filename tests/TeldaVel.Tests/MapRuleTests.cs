@@ -9,7 +9,7 @@ using Xunit;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// Règles de la carte et de la recherche (J6, J7) : couleurs des pions, enveloppe, texte du
+    /// Règles de la carte et de la recherche : couleurs des pions, enveloppe, texte du
     /// centre, codes-barres, systèmes de coordonnées et distances
     /// </summary>
     public class MapRuleTests
@@ -110,7 +110,7 @@ namespace TeldaVel.Tests
             Assert.Equal(46.04413, l_pfWGS84.X, 4);
             Assert.Equal(8.73050, l_pfWGS84.Y, 4);
 
-            var l_pfLV03 = Base2DCoordinatesItem.GetLV03SwisCoordinates(46.04413, 8.73050, null);
+            var l_pfLV03 = Base2DCoordinatesItem.GetLV03SwissCoordinates(46.04413, 8.73050, null);
             Assert.InRange(l_pfLV03.X, 699998f, 700002f);
             Assert.InRange(l_pfLV03.Y, 99998f, 100002f);
         }

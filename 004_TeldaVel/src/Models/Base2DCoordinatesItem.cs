@@ -178,17 +178,17 @@ namespace TeldaVel.Models
         /// <param name="p_dLongitude"></param>
         /// <param name="p_dAltitude"></param>
         /// <returns></returns>
-        public static PointF GetLV03SwisCoordinates(double p_dLatitude, double p_dLongitude, double? p_dAltitude)
+        public static PointF GetLV03SwissCoordinates(double p_dLatitude, double p_dLongitude, double? p_dAltitude)
         {
             Double dLatitude = p_dLatitude;
             Double dLongitude = p_dLongitude;
-            Double dAltiutde = p_dAltitude.HasValue ? p_dAltitude.Value : SwitzerlandAvgAltitude;
+            Double dAltitude = p_dAltitude.HasValue ? p_dAltitude.Value : SwitzerlandAvgAltitude;
 
             Double dSwissX = Double.NaN;
             Double dSwissY = Double.NaN;
             Double dSwissAltitude = Double.NaN;
 
-            ApproxSwissProj.WGS84toLV03(dLatitude, dLongitude, dAltiutde, ref dSwissX, ref dSwissY, ref dSwissAltitude);
+            ApproxSwissProj.WGS84toLV03(dLatitude, dLongitude, dAltitude, ref dSwissX, ref dSwissY, ref dSwissAltitude);
 
             // The larger value goes into X, the same rule the reverse conversion uses.
             float fCoordinateX = (float)Math.Max(dSwissX, dSwissY);
@@ -266,8 +266,7 @@ namespace TeldaVel.Models
             Location locTopLeft = new Location(p_rectValue.Left, p_rectValue.Top);
             Location locBottomRight = new Location(p_rectValue.Right, p_rectValue.Bottom);
             // Half the diagonal in metres. For example, a diagonal of 2 km gives 1000.
-            var fRadius = (float)Location.CalculateDistance(locTopLeft, locBottomRight, DistanceUnits.Kilometers) * 1000 / 2;
-            return fRadius;
+            return (float)Location.CalculateDistance(locTopLeft, locBottomRight, DistanceUnits.Kilometers) * 1000 / 2;
         }
 
         /// <summary>
@@ -285,7 +284,7 @@ namespace TeldaVel.Models
             // distance in Swiss metres or a great-circle distance.
             if (IsSwissCoordSystem)
             {
-                curPosition = GetLV03SwisCoordinates(p_pPosition.Latitude, p_pPosition.Longitude, null);
+                curPosition = GetLV03SwissCoordinates(p_pPosition.Latitude, p_pPosition.Longitude, null);
                 // LV95 is LV03 plus 2,000,000 m east and 1,000,000 m north.
                 if (IsLV95SwissCoordSystem)
                     curPosition = new PointF(curPosition.Value.X + 2000000, curPosition.Value.Y + 1000000);
@@ -336,8 +335,8 @@ namespace TeldaVel.Models
             {
                 // Swiss coordinates are in metres. For example, a difference of (300, 400) gives
                 // 500 m.
-                float fDifferenceX = (float)(CoordinateX.Value - p_fCoordinateX);
-                float fDifferenceY = (float)(CoordinateY.Value - p_fCoordinateY);
+                float fDifferenceX = CoordinateX.Value - p_fCoordinateX;
+                float fDifferenceY = CoordinateY.Value - p_fCoordinateY;
 
                 return (float)Math.Sqrt(Math.Pow(fDifferenceX, 2) + Math.Pow(fDifferenceY, 2));
             }
@@ -367,7 +366,7 @@ namespace TeldaVel.Models
             bool bIsSwissCoordinates = p_bIsSwissCoordinates ?? IsSwissCoordSystem; // le système d'origine
             // The target is always saved as LV03, even if the item was in LV95 before.
             if (bIsSwissCoordinates)
-                pfPosition = GetLV03SwisCoordinates(dLatitude, dLongitude, null);
+                pfPosition = GetLV03SwissCoordinates(dLatitude, dLongitude, null);
 
             CoordinateX = pfPosition.X;
             CoordinateY = pfPosition.Y;

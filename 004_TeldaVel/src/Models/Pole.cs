@@ -452,7 +452,7 @@ namespace TeldaVel.Models
 			StringBuilder builder = new StringBuilder();
 			bool l_bIsFirst = true;
 
-			foreach (var l_bInspec in p_arbiInspections)
+			foreach (var l_biInspection in p_arbiInspections)
 			{
 				if (l_bIsFirst == true)
 				{
@@ -463,7 +463,7 @@ namespace TeldaVel.Models
 					builder.Append(", ");
 				}
 
-				builder.Append(l_bInspec.CreationTime.ToShortDateString());
+				builder.Append(l_biInspection.CreationTime.ToShortDateString());
 			}
 
 			return builder.ToString();
