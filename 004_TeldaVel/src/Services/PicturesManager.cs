@@ -110,7 +110,6 @@ namespace TeldaVel.Services
         public async Task<string> TakePictureAsync(Guid p_gInspectionID)
         {
             await CrossMedia.Current.Initialize();
-            string l_strFileName = string.Format(CultureInfo.InvariantCulture, "{0}.jpg", Guid.NewGuid());
             string l_strTakenPictureFilePath = null;
             string l_strResult = null;
 
@@ -127,12 +126,12 @@ namespace TeldaVel.Services
                     PhotoSize = PhotoSize.MaxWidthHeight
                 };
 
-                using (MediaFile l_mfCapturePath = await CrossMedia.Current.TakePhotoAsync(l_smoOptions))
+                using (MediaFile l_mfCapture = await CrossMedia.Current.TakePhotoAsync(l_smoOptions))
                 {
-                    if (l_mfCapturePath != null)
+                    if (l_mfCapture != null)
                     {
                         // Only the path is kept. The media file is disposed before the move below.
-                        l_strTakenPictureFilePath = l_mfCapturePath.Path;
+                        l_strTakenPictureFilePath = l_mfCapture.Path;
                     }
                 }
             }
@@ -149,7 +148,7 @@ namespace TeldaVel.Services
         {
             await InitializePluginAsync();
 
-            var l_smoOptions = new PickMediaOptions
+            var l_pmoOptions = new PickMediaOptions
             {
                 CompressionQuality = 80,
                 MaxWidthHeight = 2048,
@@ -157,14 +156,14 @@ namespace TeldaVel.Services
                 SaveMetaData = true
             };
 
-            List<MediaFile> l_arfilesToMove = await CrossMedia.Current.PickPhotosAsync(l_smoOptions);
+            List<MediaFile> l_armfFilesToMove = await CrossMedia.Current.PickPhotosAsync(l_pmoOptions);
 
             List<string> l_arstrResult = new List<string>();
 
             // A null selection is returned as an empty list.
-            if (l_arfilesToMove != null)
+            if (l_armfFilesToMove != null)
             {
-                foreach (MediaFile l_mfCurrent in l_arfilesToMove)
+                foreach (MediaFile l_mfCurrent in l_armfFilesToMove)
                 {
                     l_arstrResult.Add(await MovePictureToFolderAsync(l_mfCurrent.Path, p_gInspectionID, FolderTypes.ToSend));
                 }
@@ -439,31 +438,31 @@ namespace TeldaVel.Services
         /// </remarks>
         private string GetPictureFolderPath(FolderTypes p_ftType, Guid p_gInspectionID, bool p_bEnsureExists = true)
         {
-            string l_strResult = GetPicturesFolderPath(p_ftType);
+            string l_strTypeFolderPath = GetPicturesFolderPath(p_ftType);
             // Only the first four characters of the id, upper-cased, choose the folder. For
             // example, an id starting "3f2a" maps to <type>/3F/2A, so many inspections share one
             // folder and files are told apart by their id prefix.
             string l_strIDAsString = Convert.ToString(p_gInspectionID, CultureInfo.InvariantCulture).Substring(0, 4).ToUpper();
-            string l_strFolderName = null;
+            string l_strFolderPath = null;
 
             // When creating, each level is made in turn. Otherwise the path is only checked, and
             // null is returned if it is missing.
             if (p_bEnsureExists)
             {
-                l_strFolderName = EnsureFolderExists(l_strResult, l_strIDAsString.Substring(0, 2));
-                l_strFolderName = EnsureFolderExists(l_strFolderName, l_strIDAsString.Substring(2, 2));
+                l_strFolderPath = EnsureFolderExists(l_strTypeFolderPath, l_strIDAsString.Substring(0, 2));
+                l_strFolderPath = EnsureFolderExists(l_strFolderPath, l_strIDAsString.Substring(2, 2));
             }
             else
             {
-                l_strFolderName = Path.Combine(l_strResult, l_strIDAsString.Substring(0, 2), l_strIDAsString.Substring(2, 2));
+                l_strFolderPath = Path.Combine(l_strTypeFolderPath, l_strIDAsString.Substring(0, 2), l_strIDAsString.Substring(2, 2));
 
-                if (!Directory.Exists(l_strFolderName))
+                if (!Directory.Exists(l_strFolderPath))
                 {
-                    l_strFolderName = null;
+                    l_strFolderPath = null;
                 }
             }
 
-            return l_strFolderName;
+            return l_strFolderPath;
         }
 
         #endregion
@@ -475,18 +474,18 @@ namespace TeldaVel.Services
         /// Enures that a folder exits. Creates it if it does not exists.
         /// </summary>
         /// <param name="p_strRootPath">The root path of the folder.</param>
-        /// <param name="p_strFodlerName">The name of the folder. Can be <c>null</c>.</param>
+        /// <param name="p_strFolderName">The name of the folder. Can be <c>null</c>.</param>
         /// <returns>The path of the folder.</returns>
         /// <remarks>
-        /// If <paramref name="p_strFodlerName"/> is <c>null</c>, the root path will be treated.
+        /// If <paramref name="p_strFolderName"/> is <c>null</c>, the root path will be treated.
         /// </remarks>
-        private string EnsureFolderExists(string p_strRootPath, string p_strFodlerName)
+        private string EnsureFolderExists(string p_strRootPath, string p_strFolderName)
         {
             string l_strResult = p_strRootPath;
 
-            if (!string.IsNullOrEmpty(p_strFodlerName))
+            if (!string.IsNullOrEmpty(p_strFolderName))
             {
-                l_strResult = Path.Combine(p_strRootPath, p_strFodlerName);
+                l_strResult = Path.Combine(p_strRootPath, p_strFolderName);
             }
 
             if (!Directory.Exists(l_strResult))
@@ -520,7 +519,7 @@ namespace TeldaVel.Services
         #endregion
 
 
-        #region GetFreePictureFileName
+        #region GetFreePictureFileNameAsync
 
         private async Task<string> GetFreePictureFileNameAsync(Guid p_gInspectionID)
         {
@@ -609,8 +608,8 @@ namespace TeldaVel.Services
                 p_arstrToFill.Add(l_fiCurrent.FullName);
             }
 
-            DirectoryInfo[] l_arfiDirectories = p_diRoot.GetDirectories();
-            foreach (DirectoryInfo l_diCurrent in l_arfiDirectories)
+            DirectoryInfo[] l_ardiDirectories = p_diRoot.GetDirectories();
+            foreach (DirectoryInfo l_diCurrent in l_ardiDirectories)
             {
                 AddFilePathsInList(l_diCurrent, ref p_arstrToFill, p_dtOldFilter);
             }

@@ -172,11 +172,11 @@ namespace TeldaVel.Services
 
         public List<PackageDescription> GetLocalPackagesList(string p_strRootFolderPath)
         {
-            List<PackageDescription> l_rbsResult = new List<PackageDescription>();
+            List<PackageDescription> l_arpdResult = new List<PackageDescription>();
 
             if (!Directory.Exists(p_strRootFolderPath))
             {
-                return l_rbsResult;
+                return l_arpdResult;
             }
 
 
@@ -191,13 +191,13 @@ namespace TeldaVel.Services
                 if (l_pdCurrent.IsNextGeneration
                     && l_pdCurrent.IsGroundMeasurementInspectionKind)
                 {
-                    l_rbsResult.Add(l_pdCurrent);
+                    l_arpdResult.Add(l_pdCurrent);
                 }
             }
 
-            l_rbsResult.Sort();
+            l_arpdResult.Sort();
 
-            return l_rbsResult;
+            return l_arpdResult;
         }
 
         public async Task DownloadPackageAsync(string p_strPackageID)
@@ -553,9 +553,9 @@ namespace TeldaVel.Services
             }
 
             DirectoryInfo[] l_ardiDirectory = p_diLocal.GetDirectories();
-            for(int l_nDirectorIndex = 0; l_nDirectorIndex < l_ardiDirectory.Length; l_nDirectorIndex++)
+            for(int l_nDirectoryIndex = 0; l_nDirectoryIndex < l_ardiDirectory.Length; l_nDirectoryIndex++)
             {
-                DirectoryInfo l_diCurrent = l_ardiDirectory[l_nDirectorIndex];
+                DirectoryInfo l_diCurrent = l_ardiDirectory[l_nDirectoryIndex];
                 string l_strSubFolderPath = p_strRemoteFolderPath 
                     + FOLDER_SEPARATOR + l_diCurrent.Name;
 
@@ -641,14 +641,14 @@ namespace TeldaVel.Services
             }
         }
 
-        Tuple<string, double?> GetProgress(string p_strFileName, ulong p_ulTransferredBytes, long p_ulBytesToTransfer)
+        Tuple<string, double?> GetProgress(string p_strFileName, ulong p_ulTransferredBytes, long p_nBytesToTransfer)
         {
-            if (p_ulBytesToTransfer == 0)
+            if (p_nBytesToTransfer == 0)
             {
                 return null;
             }
 
-            double l_dProgress = ((double)p_ulTransferredBytes) / ((double)p_ulBytesToTransfer);
+            double l_dProgress = (double)p_ulTransferredBytes / p_nBytesToTransfer;
 
             return new Tuple<string, double?>(p_strFileName, l_dProgress);
         }
@@ -664,13 +664,13 @@ namespace TeldaVel.Services
         }
 
 
-        async Task EnsureLocalDirectoryExistsAsync(string p_strLocalFolderPath, bool p_EmptyDirectoryIfExists = false)
+        async Task EnsureLocalDirectoryExistsAsync(string p_strLocalFolderPath, bool p_bEmptyDirectoryIfExists = false)
         {
             await Task.Run(() =>
             {
                 if (Directory.Exists(p_strLocalFolderPath))
                 {
-                    if (p_EmptyDirectoryIfExists)
+                    if (p_bEmptyDirectoryIfExists)
                     {
                         Directory.Delete(p_strLocalFolderPath, true);
                     }
@@ -684,13 +684,13 @@ namespace TeldaVel.Services
             });
         }
 
-        async Task EnsureRemoteDirectoryExistsAsync(string p_strRemoteFolderPath, bool p_EmptyDirectoryIfExists = false)
+        async Task EnsureRemoteDirectoryExistsAsync(string p_strRemoteFolderPath, bool p_bEmptyDirectoryIfExists = false)
         {
             await Task.Run(() =>
             {
                 if (m_scClient.Exists(p_strRemoteFolderPath))
                 {
-                    if (p_EmptyDirectoryIfExists)
+                    if (p_bEmptyDirectoryIfExists)
                     {
                         m_scClient.DeleteDirectory(p_strRemoteFolderPath);
                     }

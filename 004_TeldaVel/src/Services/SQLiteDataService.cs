@@ -65,8 +65,7 @@ namespace TeldaVel.Services
             // before LoadIDNamesAsync, which relies on m_nDatabaseVersion.
             if ((await m_sacConnection.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='Settings';")) > 0)
             {
-                int l_nVersion = await m_sacConnection.ExecuteScalarAsync<int>("SELECT Version FROM Settings");
-                m_nDatabaseVersion = l_nVersion;
+                m_nDatabaseVersion = await m_sacConnection.ExecuteScalarAsync<int>("SELECT Version FROM Settings");
             }
             else
                 m_nDatabaseVersion = 0;
