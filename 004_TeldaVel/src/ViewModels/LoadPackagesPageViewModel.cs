@@ -223,14 +223,14 @@ namespace TeldaVel.ViewModels
             });
         }
 
-        public override void OnNavigatedFrom(INavigationParameters p_arpParameters)
+        public override void OnNavigatedFrom(INavigationParameters p_npParameters)
         {
             // The previous page receives a "PackagesUpdated" key, with a null value, only when the
             // open package was reloaded.
             if (m_bCurrentPackageUpdated == true)
-                p_arpParameters.Add("PackagesUpdated", null);
+                p_npParameters.Add("PackagesUpdated", null);
 
-            base.OnNavigatedFrom(p_arpParameters);
+            base.OnNavigatedFrom(p_npParameters);
         }
         #endregion
 

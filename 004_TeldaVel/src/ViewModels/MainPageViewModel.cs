@@ -181,8 +181,8 @@ namespace TeldaVel.ViewModels
 
                 // Format les coordonnées NMEA
                 #region Format de l'affichage
-                var l_strLatitude = DegereeToDegreeMinutesSeconds(MapDisplaySpan.Center.Latitude);
-                var l_strLongitude = DegereeToDegreeMinutesSeconds(MapDisplaySpan.Center.Longitude);
+                var l_strLatitude = DegreeToDegreeMinutesSeconds(MapDisplaySpan.Center.Latitude);
+                var l_strLongitude = DegreeToDegreeMinutesSeconds(MapDisplaySpan.Center.Longitude);
                 return string.Format("{0:0.00000}, {1:0.00000}\n{2}, {3}", MapDisplaySpan.Center.Latitude, MapDisplaySpan.Center.Longitude, l_strLatitude, l_strLongitude);
                 #endregion
             }
@@ -531,7 +531,7 @@ namespace TeldaVel.ViewModels
         /// </summary>
         /// <param name="p_dValue">Valeur à convertir</param>
         /// <returns>Valeur en Deg°Min'Sec''</returns>
-        private string DegereeToDegreeMinutesSeconds(double? p_dValue)
+        private string DegreeToDegreeMinutesSeconds(double? p_dValue)
         {
             // Valeur nulle ?
             if(p_dValue.HasValue == false)
@@ -545,17 +545,17 @@ namespace TeldaVel.ViewModels
             // Degrees, minutes, seconds and tenths of a second are each taken from the fractional
             // part of the previous unit. Example: 45.5125 gives 45, 0.5125*60 = 30.75 min, 0.75*60
             // = 45 s and 0 tenths, shown as 45°30'45"00.
-            var temp = (l_dAbsolute - l_dDegree) * 60;
+            var l_dMinute = (l_dAbsolute - l_dDegree) * 60;
             // The third format field is seconds and the fourth is tenths. A negative value keeps
             // its sign in front, so -1.5 gives -01°30'00"00.
-            var l_dMinute = (temp - Math.Floor(temp)) * 60;
-            var l_dSeconde = (l_dMinute - Math.Floor(l_dMinute)) * 10;
-            temp = Math.Floor(temp);
+            var l_dSecond = (l_dMinute - Math.Floor(l_dMinute)) * 60;
+            var l_dTenth = (l_dSecond - Math.Floor(l_dSecond)) * 10;
             l_dMinute = Math.Floor(l_dMinute);
-            l_dSeconde = Math.Floor(l_dSeconde);
+            l_dSecond = Math.Floor(l_dSecond);
+            l_dTenth = Math.Floor(l_dTenth);
 
             // Affiche
-            return (p_dValue.Value < 0 ? "-" : "") + string.Format("{0:00}°{1:00}'{2:00}\"{3:00}", l_dDegree, temp, l_dMinute, l_dSeconde);
+            return (p_dValue.Value < 0 ? "-" : "") + string.Format("{0:00}°{1:00}'{2:00}\"{3:00}", l_dDegree, l_dMinute, l_dSecond, l_dTenth);
         }
 
         /// <summary>
@@ -639,12 +639,12 @@ namespace TeldaVel.ViewModels
         public void UpdatePinIcon(CustomPin p_cpData)
         {
             // Aller calcul la couleur
-            var l_pSelected = p_cpData.Tag as Pole;
+            var l_pPole = p_cpData.Tag as Pole;
 
             // Pas de ground mesure ?
             string l_strIconName = null;
             string l_strColor = null;
-            if (l_pSelected.HasGroundMeasurement == false)
+            if (l_pPole.HasGroundMeasurement == false)
             {
                 // Mise à jour de l'icone             
                 l_strIconName = "IconWhite";
@@ -654,7 +654,7 @@ namespace TeldaVel.ViewModels
             {
                 // Only Good, Passable and Bad have a fixed colour. Any other result is blue when
                 // measuring was impossible, otherwise gray.
-                switch (l_pSelected.LastGroundMeasurement.Result)
+                switch (l_pPole.LastGroundMeasurement.Result)
                 {
                     case GroundMeasurementResults.Good:
                         l_strIconName = "IconGreen";
@@ -673,7 +673,7 @@ namespace TeldaVel.ViewModels
 
                     default:
                         // Si mesure impossible
-                        if (l_pSelected.LastGroundMeasurement.IsMeasurementPossible == false)
+                        if (l_pPole.LastGroundMeasurement.IsMeasurementPossible == false)
                         {
                             // Mise à jour de l'icone
                             l_strIconName = "IconBlue";
@@ -756,7 +756,7 @@ namespace TeldaVel.ViewModels
             {
                 // Progress is taken before each add, so it runs from 0 to (n-1)/n. For 4 poles
                 // that is 0, 0.25, 0.5 and 0.75. An empty list never divides.
-                ActivityProgress = (double)l_nCount++ / (double)l_lstPoles.Count;
+                ActivityProgress = (double)l_nCount++ / l_lstPoles.Count;
                 AddPolePin(l_Item);
             }
         }
@@ -914,12 +914,10 @@ namespace TeldaVel.ViewModels
         private GroundMeasurement AddGroundMeasurement(Pole p_pOwner)
         {
             // Création de la nouvelle inspection
-            var l_imInspection = new GroundMeasurement(p_pOwner)
+            return new GroundMeasurement(p_pOwner)
             {
                 InspectorID = m_asSettings.LastSelectedInspectorID ?? m_dsData.Inspectors.First((X) => X.IsExternalVisible == true).ID
             };
-
-            return l_imInspection;
         }
 
         /// <summary>
@@ -1002,13 +1000,12 @@ namespace TeldaVel.ViewModels
             if (m_cpHighlightedPole == null)
             {
                 // Création du pin de selection
-                var l_cpNew = new CustomPin()
+                m_cpHighlightedPole = new CustomPin()
                 {
                     Label = p_bciLinked.Description, 
                     Position = p_cpToHighlight.Position, 
                     Tag = p_bciLinked
                 };
-                m_cpHighlightedPole = l_cpNew;
                 m_cpHighlightedPole.SetSvgIconImage(Properties.Resources.PoleSelected, 35, "PoleSelected");
                 // m_cpHighlightedPole is set before the add is queued, so later calls take the
                 // move path even if the add has not run yet.
@@ -1100,14 +1097,14 @@ namespace TeldaVel.ViewModels
         private async Task<bool> FindBarcodeAsync(string p_strBarcode)
         {
             // On nettoie la variable du numéro de code barre lu via l'appareil mobile pour enlever les caractères encombrants
-            string l_strCleanedBarecode = Pole.CleanBarcode(p_strBarcode);
+            string l_strCleanedBarcode = Pole.CleanBarcode(p_strBarcode);
             // Recherche le pied
-            var l_pPole = CurrentPackage.FindPole(l_strCleanedBarecode);
+            var l_pPole = CurrentPackage.FindPole(l_strCleanedBarcode);
 
             // Pied introuvable ?
             if (l_pPole == null)
             {
-                var l_strMessage = string.Format(Properties.Resources.BarcodePoleNotFound, l_strCleanedBarecode);
+                var l_strMessage = string.Format(Properties.Resources.BarcodePoleNotFound, l_strCleanedBarcode);
                 await m_pdsDialog.DisplayAlertAsync(Properties.Resources.PoleNotFoundTitle, l_strMessage, Properties.Resources.OK);
                 return false;
             }
