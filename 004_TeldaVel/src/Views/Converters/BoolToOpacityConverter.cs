@@ -16,9 +16,9 @@ namespace TeldaVel.Views.Converters
 		/// <param name="p_objValue"> true:  return 1.0 ,false: return value of parameter </param>
 		public object Convert(object p_objValue, Type p_tTargetType, object p_objParameter, CultureInfo p_ciCulture)
 		{
-			bool? isBoolValue = p_objValue as bool?;
+			bool? l_bValue = p_objValue as bool?;
 
-			if(isBoolValue.HasValue && isBoolValue.Value)
+			if(l_bValue.HasValue && l_bValue.Value)
 			{
 				return 1.0;
 			}

@@ -16,14 +16,14 @@ namespace TeldaVel.Views.Converters
 	{
 
 		public const string InvertString = "[Invert]";
-		/// <param name="p_strSVGFileName">SVG resource name</param>
+		/// <param name="p_strSVGResourceName">SVG resource name</param>
 		/// <param name="p_objParameter">The parameter is used to define the svg image dimensions. For example  if the size is 100. The bitmap height witll be 100 * Display density</param>
-		public static ImageSource GetImageSource(string p_strSVGFileName , Object p_objParameter)
+		public static ImageSource GetImageSource(string p_strSVGResourceName , Object p_objParameter)
 		{
 			// Requires the application resources to hold this converter under the key
 			// "SVGToImageSourceConverter"; otherwise the lookup or cast throws.
 			return (ImageSource)((SVGResourceNameToImageSourceConverter)Application.Current.Resources["SVGToImageSourceConverter"])
-				.Convert(p_strSVGFileName, 
+				.Convert(p_strSVGResourceName, 
 				         typeof(ImageSource), 
 				         p_objParameter, 
 				         System.Threading.Thread.CurrentThread.CurrentUICulture);
@@ -45,34 +45,34 @@ namespace TeldaVel.Views.Converters
 			
 			Assembly l_asmAssembly = typeof(SVGResourceNameToImageSourceConverter).Assembly;
 			string l_strNamespace = l_asmAssembly.GetName().Name;
-			string l_objResourceName = System.Convert.ToString(p_objValue,CultureInfo.InvariantCulture);		
+			string l_strResourceName = System.Convert.ToString(p_objValue,CultureInfo.InvariantCulture);		
 			
 			// The token can sit anywhere in the name and every occurrence is removed, so
 			// "close[Invert]" loads "close" inverted.
-			bool bInvert = l_objResourceName.Contains(InvertString);
+			bool bInvert = l_strResourceName.Contains(InvertString);
 			
 			if(bInvert)
 			{
-				l_objResourceName = l_objResourceName.Replace(InvertString,string.Empty);
+				l_strResourceName = l_strResourceName.Replace(InvertString,string.Empty);
 			}
 			
 			// Example: assembly "TeldaVel" and name "close" give
 			// "TeldaVel.Views.Images.close.svg".
-			string l_strResourcePath = string.Format("{0}.Views.Images.{1}.svg",l_strNamespace,l_objResourceName);
+			string l_strResourcePath = string.Format("{0}.Views.Images.{1}.svg",l_strNamespace,l_strResourceName);
 			
 			int? l_iHeight = null;
 			if(p_objParameter != null )
 			{
 				// An OnPlatform size uses its Default unless an entry lists the running platform;
 				// the last matching entry wins.
-				if(p_objParameter as OnPlatform<double> is OnPlatform<double> l_opParameter)
+				if(p_objParameter is OnPlatform<double> l_opParameter)
 				{
 					l_iHeight = System.Convert.ToInt32(l_opParameter.Default,CultureInfo.InvariantCulture);
-					foreach(On l_onOn in l_opParameter.Platforms)
+					foreach(On l_onPlatform in l_opParameter.Platforms)
 					{
-						if(l_onOn.Platform.Contains(Device.RuntimePlatform))
+						if(l_onPlatform.Platform.Contains(Device.RuntimePlatform))
 						{
-							l_iHeight = System.Convert.ToInt32(l_onOn.Value,CultureInfo.InvariantCulture);
+							l_iHeight = System.Convert.ToInt32(l_onPlatform.Value,CultureInfo.InvariantCulture);
 
 						}
 					}
@@ -87,14 +87,14 @@ namespace TeldaVel.Views.Converters
 			
 			SKSvg l_svgImage = new SKSvg();
 			// An unknown resource name gives a null stream here.
-			using(Stream l_strSVGStream = l_asmAssembly.GetManifestResourceStream(l_strResourcePath))
+			using(Stream l_stmSVG = l_asmAssembly.GetManifestResourceStream(l_strResourcePath))
 			{
-				l_svgImage.Load(l_strSVGStream);
+				l_svgImage.Load(l_stmSVG);
 			}
 			
-			float l_fHeight = (float)l_svgImage.Picture.CullRect.Height;
+			float l_fHeight = l_svgImage.Picture.CullRect.Height;
 			
-			float l_fWidth = (float)l_svgImage.Picture.CullRect.Width;
+			float l_fWidth = l_svgImage.Picture.CullRect.Width;
 			
 			SKMatrix l_skmvScaleMatrix = SKMatrix.MakeScale(1,1);
 			
@@ -102,7 +102,7 @@ namespace TeldaVel.Views.Converters
 			{
 				// Scales both axes by the same factor so the aspect ratio is kept; only the height
 				// is fixed.
-				float l_fScale = l_iHeight.Value/(float)l_svgImage.Picture.CullRect.Height;
+				float l_fScale = l_iHeight.Value/l_svgImage.Picture.CullRect.Height;
 				
 				l_skmvScaleMatrix = SKMatrix.MakeScale(l_fScale,l_fScale);
 				

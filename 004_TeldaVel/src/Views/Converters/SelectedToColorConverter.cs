@@ -14,19 +14,19 @@ namespace TeldaVel.Views.Converters
 		/// <param name="p_objInvert">The parameter is used to invert the result. For example in case the background color of the list item is Accent color and the text of the item is black color</param>
 		public object Convert(object p_objValue, Type p_tTargetType, object p_objInvert, CultureInfo p_ciCulture)
 		{
-			bool? isBoolValue = p_objValue as bool?;
+			bool? l_bValue = p_objValue as bool?;
 
 			// System.Convert.ToBoolean treats a null parameter as false; a string must read "True"
 			// or "False" or it throws.
 			if(System.Convert.ToBoolean(p_objInvert))
 			{
 				// Null stays null, so an unknown value stays transparent even when inverted.
-				isBoolValue = isBoolValue == null ? isBoolValue : !isBoolValue;
+				l_bValue = l_bValue == null ? l_bValue : !l_bValue;
 			}
 			
 			// True gives Accent, anything else Transparent; with inversion a false item gets the
 			// highlight.
-			if(isBoolValue == true)
+			if(l_bValue == true)
 			{
 				return Color.Accent;
 			}
