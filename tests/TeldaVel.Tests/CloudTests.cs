@@ -11,7 +11,7 @@ using static TeldaVel.ViewModels.SendDataPageViewModel;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J10 : envoi des données, J12 : support, et les opérations en attente
+    /// Envoi des données, support et les opérations en attente
     /// </summary>
     public class CloudTests : PoleTest
     {

@@ -13,7 +13,7 @@ using ZXing;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J6 : la carte (marqueurs, sélection, zooms, centre) ; J7 : recherche par code-barre
+    /// La carte (marqueurs, sélection, zooms, centre) et la recherche par code-barre
     /// </summary>
     public class MapTests : HostTest
     {

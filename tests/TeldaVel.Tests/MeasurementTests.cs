@@ -42,7 +42,7 @@ namespace TeldaVel.Tests
     }
 
     /// <summary>
-    /// J8 : édition de la mesure de mise à la terre, et ses règles
+    /// Édition de la mesure de mise à la terre, et ses règles
     /// </summary>
     public class MeasurementTests : PoleTest
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J2 : menu principal
+    /// Menu principal
     /// </summary>
     public class MenuTests : HostTest
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J4 : télécharger, J5 : ouvrir, J11 : supprimer des packages, et leurs règles
+    /// Télécharger, ouvrir, supprimer des packages, et leurs règles
     /// </summary>
     public class PackagesTests : HostTest
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J9 : photos et remarques ; J13 : appels du PicturesManager qu'aucune page ne fait ; leurs règles
+    /// Photos et remarques ; appels du PicturesManager qu'aucune page ne fait ; leurs règles
     /// </summary>
     public class PicturesTests : PoleTest
     {

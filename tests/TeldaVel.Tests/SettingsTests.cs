@@ -5,7 +5,7 @@ using Xunit;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J3 : réglages SFTP, et la validité du nom d'utilisateur et du mot de passe
+    /// Réglages SFTP, et la validité du nom d'utilisateur et du mot de passe
     /// </summary>
     public class SettingsTests : HostTest
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace TeldaVel.Tests
 {
     /// <summary>
-    /// J1 : démarrage
+    /// Démarrage
     /// </summary>
     public class StartTests : HostTest
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace WELRINEX.Tests
 {
     /// <summary>
-    /// J14: CameraService on a storage root in a temporary folder.
+    /// CameraService on a storage root in a temporary folder.
     /// </summary>
     public class CameraServiceTests : IDisposable
     {

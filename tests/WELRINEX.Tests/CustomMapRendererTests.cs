@@ -9,7 +9,7 @@ using Xunit;
 namespace WELRINEX.Tests
 {
     /// <summary>
-    /// J16: CustomMapRenderer on the stand-in GoogleMap.
+    /// CustomMapRenderer on the stand-in GoogleMap.
     /// </summary>
     public class CustomMapRendererTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace WELRINEX.Tests
 {
     /// <summary>
-    /// J15: CustomMap and CustomPin.
+    /// CustomMap and CustomPin.
     /// </summary>
     public class CustomMapTests
     {
